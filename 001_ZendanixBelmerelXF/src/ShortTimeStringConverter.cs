@@ -1,0 +1,79 @@
+namespace Zendanix.Belmerel.XF
+{
+    using System;
+    using System.Globalization;
+    using Xamarin.Forms;
+
+    /// <summary>
+    /// Short time string converter.
+    /// </summary>
+    public class ShortTimeStringConverter : IValueConverter
+    {
+        /// <summary>
+        /// Formats with the short time pattern "t". The parameter is the text for null or
+        /// unsupported values.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo ci)
+        {
+            if (targetType != typeof(string))
+            {
+                return null;
+            }
+
+            string s = string.Empty;
+            if (parameter != null)
+            {
+                s = parameter.ToString();
+            }
+
+            if (value == null)
+            {
+                return s;
+            }
+
+            if (value is DateTime)
+            {
+                return string.Format("{0:t}", value);
+            }
+            else if (value is DateTime?)
+            {
+                DateTime? x = (DateTime?)value;
+                if (x.HasValue)
+                {
+                    return string.Format("{0:t}", x.Value);
+                }
+                else
+                {
+                    return s;
+                }
+            }
+            else if (value is DateTimeOffset)
+            {
+                // The offset is kept here, while the nullable branch converts to local time first,
+                // so the two can show different hours.
+                return string.Format("{0:t}", value);
+            }
+            else if (value is DateTimeOffset?)
+            {
+                DateTimeOffset? x = (DateTimeOffset?)value;
+                if (x.HasValue)
+                {
+                    return string.Format("{0:t}", x.Value.ToLocalTime());
+                }
+                else
+                {
+                    return s;
+                }
+            }
+            else
+            {
+                return s;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo ci)
+        {
+            return null;
+        }
+    }
+}

@@ -46,13 +46,13 @@ namespace Zendanix.Belmerel.XF
                 birthday = (DateTimeOffset)(DateTime)value;
                 currentdate = (DateTimeOffset)DateTime.Now;
             }
-            else if (value is (DateTime, DateTime))
+            else if (value is ValueTuple<DateTime, DateTime>)
             {
                 var tuple = ((DateTime, DateTime))value;
                 birthday = (DateTimeOffset)tuple.Item1;
                 currentdate = (DateTimeOffset)tuple.Item2;
             }
-            else if (value is (DateTimeOffset, DateTimeOffset))
+            else if (value is ValueTuple<DateTimeOffset, DateTimeOffset>)
             {
                 var tuple = ((DateTimeOffset, DateTimeOffset))value;
                 birthday = tuple.Item1;

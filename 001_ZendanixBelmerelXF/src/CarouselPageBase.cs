@@ -318,7 +318,7 @@ namespace Zendanix.Belmerel.XF
             else if (e is MessageBoxRequestArgs)
             {
                 var mba = (MessageBoxRequestArgs)e;
-                if (mba.Buttons == Shared.MessageButton.OK)
+                if (mba.Buttons == Shared.MessageButton.Ok)
                 {
                     await DisplayAlert(mba.Caption, mba.Text, "Ok");
                     mba.Result = Shared.MessageResult.Ok;
@@ -328,11 +328,11 @@ namespace Zendanix.Belmerel.XF
                     var result = await DisplayAlert(mba.Caption, mba.Text, "Ok", "Cancel");
                     if (result)
                     {
-                        mba.Result = Shared.MessageResult.OkCancel_Ok;
+                        mba.Result = Shared.MessageResult.Ok;
                     }
                     else
                     {
-                        mba.Result = Shared.MessageResult.OkCancel_Cancel;
+                        mba.Result = Shared.MessageResult.Cancel;
                     }
                 }
                 else if (mba.Buttons == Shared.MessageButton.YesNo)
@@ -340,11 +340,11 @@ namespace Zendanix.Belmerel.XF
                     var result = await DisplayAlert(mba.Caption, mba.Text, "Yes", "No");
                     if (result)
                     {
-                        mba.Result = Shared.MessageResult.YesNo_Yes;
+                        mba.Result = Shared.MessageResult.Yes;
                     }
                     else
                     {
-                        mba.Result = Shared.MessageResult.YesNo_No;
+                        mba.Result = Shared.MessageResult.No;
                     }
                 }
                 else if (mba.Buttons == Shared.MessageButton.YesNoCancel)

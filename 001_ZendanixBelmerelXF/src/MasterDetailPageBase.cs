@@ -466,17 +466,17 @@ namespace Zendanix.Belmerel.XF
             {
                 MessageBoxRequestArgs mba = e as MessageBoxRequestArgs;
 
-                if (mba.Buttons == MessageButton.OK)
+                if (mba.Buttons == MessageButton.Ok)
                 {
                     await DisplayAlert(mba.Caption, mba.Text, "Ok");
-                    mba.Result = MessageResult.OK;
+                    mba.Result = MessageResult.Ok;
 
                 }
-                else if (mba.Buttons == MessageButton.OKCancel)
+                else if (mba.Buttons == MessageButton.OkCancel)
                 {
                     if (await DisplayAlert(mba.Caption, mba.Text, "Ok", "Cancel"))
                     {
-                        mba.Result = MessageResult.OK;
+                        mba.Result = MessageResult.Ok;
                     }
                     else
                     {

@@ -499,31 +499,31 @@ namespace Zendanix.Belmerel.XF
                 var mba = (MessageBoxRequestArgs)e;
                 switch (mba.Buttons)
                 {
-                    case MessageButton.oK:
+                    case MessageButton.Ok:
                         {
                             await this.DisplayAlert(mba.Caption, mba.Text, "Ok");
-                            mba.Result = MessageResult.acknowledged;
+                            mba.Result = MessageResult.Ok;
                         }
                         break;
-                    case MessageButton.okCancel:
+                    case MessageButton.OkCancel:
                         {
                             var answer = await this.DisplayAlert(mba.Caption, mba.Text, "Ok", "Cancel");
                             if (answer)
-                                mba.Result = MessageResult.oK;
+                                mba.Result = MessageResult.Ok;
                             else
-                                mba.Result = MessageResult.cancel;
+                                mba.Result = MessageResult.Cancel;
                         }
                         break;
-                    case MessageButton.yesNo:
+                    case MessageButton.YesNo:
                         {
                             var answer = await this.DisplayAlert(mba.Caption, mba.Text, "Yes", "No");
                             if (answer)
-                                mba.Result = MessageResult.yes;
+                                mba.Result = MessageResult.Yes;
                             else
-                                mba.Result = MessageResult.no;
+                                mba.Result = MessageResult.No;
                         }
                         break;
-                    case MessageButton.yesNoCancel:
+                    case MessageButton.YesNoCancel:
                         // A yesNoCancel request throws here; the other requests fall through
                         // without setting Handled.
                         throw new NotImplementedException("Only two button versions are available under Xamarin Forms.");

@@ -1,0 +1,47 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Zendanix.Belmerel.Shared
+{
+    /// <summary>
+    /// Runs asynchronous work to its end from synchronous code. The work runs on the thread pool,
+    /// so waiting on the UI thread does not deadlock.
+    /// </summary>
+    public static class BelmerelTask
+    {
+        public static T Sync<T>(Func<Task<T>> func)
+        {
+            return Task.Run(func).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Gives the default value when the work fails.
+        /// </summary>
+        public static T Sync<T>(Func<Task<T>> func, T defaultValue)
+        {
+            try
+            {
+                return Sync(func);
+            }
+            catch (Exception)
+            {
+                return defaultValue;
+            }
+        }
+
+        public static void Sync(Func<Task> func)
+        {
+            Task.Run(func).GetAwaiter().GetResult();
+        }
+
+        public static T Sync<T>(this Task<T> task)
+        {
+            return task.GetAwaiter().GetResult();
+        }
+
+        public static void Sync(this Task task)
+        {
+            task.GetAwaiter().GetResult();
+        }
+    }
+}

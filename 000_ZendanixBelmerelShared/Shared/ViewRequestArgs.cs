@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+
+namespace Zendanix.Belmerel.Shared
+{
+    /// <summary>
+    /// A request a view logic raises to its page through ViewActionRequestTarget.
+    /// </summary>
+    public abstract class ViewRequestArgs
+    {
+        public bool Handled { get; set; }
+    }
+
+    public class NavigateBackRequestArgs : ViewRequestArgs
+    {
+    }
+
+    public class NavigateToRequestArgs : ViewRequestArgs
+    {
+        public NavigateToRequestArgs(string viewID, Dictionary<string, string> parameters = null)
+        {
+            ViewID = viewID;
+            Parameters = parameters ?? new Dictionary<string, string>();
+        }
+
+        public string ViewID { get; }
+        public Dictionary<string, string> Parameters { get; }
+    }
+
+    /// <summary>
+    /// Navigates the application's root frame instead of the page's own.
+    /// </summary>
+    public class GlobalNavigationRequestArgs : ViewRequestArgs
+    {
+        public GlobalNavigationRequestArgs(string viewID, Dictionary<string, string> parameters = null)
+        {
+            ViewID = viewID;
+            Parameters = parameters ?? new Dictionary<string, string>();
+        }
+
+        public string ViewID { get; }
+        public Dictionary<string, string> Parameters { get; }
+    }
+
+    /// <summary>
+    /// Shows the view as the detail page of a master-detail or flyout page.
+    /// </summary>
+    public class ShowDetailPageArgs : ViewRequestArgs
+    {
+        public ShowDetailPageArgs(string viewID, Dictionary<string, string> parameters = null)
+        {
+            ViewID = viewID;
+            Parameters = parameters ?? new Dictionary<string, string>();
+        }
+
+        public string ViewID { get; }
+        public Dictionary<string, string> Parameters { get; }
+    }
+
+    /// <summary>
+    /// With DelayedLoad the tab's page loads on its first selection.
+    /// </summary>
+    public class AddTabRequestArgs : ViewRequestArgs
+    {
+        public AddTabRequestArgs(string tabID, string viewID, string caption, string icon = null, bool delayedLoad = false, Dictionary<string, string> parameters = null)
+        {
+            TabID = tabID;
+            ViewID = viewID;
+            Parameters = parameters ?? new Dictionary<string, string>();
+            Caption = caption;
+            Icon = icon;
+            DelayedLoad = delayedLoad;
+        }
+
+        public string TabID { get; }
+        public string ViewID { get; }
+        public Dictionary<string, string> Parameters { get; }
+        public string Caption { get; }
+        public string Icon { get; }
+        public bool DelayedLoad { get; }
+    }
+
+    /// <summary>
+    /// The page sets Result to the button chosen.
+    /// </summary>
+    public class MessageBoxRequestArgs : ViewRequestArgs
+    {
+        public MessageBoxRequestArgs(string caption, string text, MessageButton buttons)
+        {
+            Caption = caption;
+            Text = text;
+            Buttons = buttons;
+        }
+
+        public string Caption { get; }
+        public string Text { get; }
+        public MessageButton Buttons { get; }
+        public MessageResult Result { get; set; }
+    }
+
+    public class WebBrowserRequestArgs : ViewRequestArgs
+    {
+        public WebBrowserRequestArgs(string url)
+        {
+            Url = url;
+        }
+
+        public string Url { get; }
+    }
+
+    public class ShareFilesRequestArgs : ViewRequestArgs
+    {
+        public ShareFilesRequestArgs(string caption, List<string> files)
+        {
+            Caption = caption;
+            Files = files;
+        }
+
+        public string Caption { get; }
+        public List<string> Files { get; }
+    }
+}

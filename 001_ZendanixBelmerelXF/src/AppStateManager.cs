@@ -23,7 +23,6 @@ namespace Zendanix.Belmerel.XF
 {
     public class AppStateManager
     {
-        private List<Type> _knownTypes = new List<Type>();
         private Dictionary<WeakReference<INavigationService>, FrameState> _frameStates = new Dictionary<WeakReference<INavigationService>, FrameState>();
         private Dictionary<String, Object> _appState = new Dictionary<String, Object>();
 
@@ -77,7 +76,7 @@ namespace Zendanix.Belmerel.XF
             );
         }
 
-        public List<Type> KnownTypes { get { return _knownTypes; } }
+        public List<Type> KnownTypes { get { return XamarinFormsApplicationBase.Current.KnownTypes; } }
         public Dictionary<String, Object> AppState { get { return _appState; } protected set { _appState = value; } }
 
         public FrameState GetFrameState(INavigationService frame)

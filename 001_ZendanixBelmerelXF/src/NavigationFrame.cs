@@ -13,6 +13,7 @@ namespace Zendanix.Belmerel.XF
     {
 
         bool _canGoBack;
+        bool _goingBack;
         /// <summary>
         /// This holds the parameter of the last NavigateAsync call until the Pushed handler hands
         /// it to the new page.
@@ -41,8 +42,7 @@ namespace Zendanix.Belmerel.XF
 
         async void NavigationFrame_Pushed(object sender, Xamarin.Forms.NavigationEventArgs e)
         {
-            // After any push, the frame can go back until it is popped to the root. A single Pop
-            // never clears this flag.
+            // After any push, the frame can go back until only the root is left.
             _canGoBack = true;
             if (_prevPage is INavigatable)
             {
@@ -70,10 +70,11 @@ namespace Zendanix.Belmerel.XF
 
         async void NavigationFrame_Popped(object sender, Xamarin.Forms.NavigationEventArgs e)
         {
-            if (e.Page is INavigatable)
+            _canGoBack = Navigation.NavigationStack.Count > 1;
+            // GoBackAsync has already asked and told the popped page.
+            if (e.Page is INavigatable && !_goingBack)
             {
                 INavigatable bubupage = e.Page as INavigatable;
-                // When GoBackAsync runs first, the popped page receives these hooks a second time.
                 await bubupage.NavigatingFromAsync(new NavigatingCancelEventArgs());//dummy not actually used
                 await bubupage.NavigatedFromAsync(new NavigationEventArgs(NavigationMode.Back, null));
             }
@@ -135,7 +136,9 @@ namespace Zendanix.Belmerel.XF
                 await bubupage.NavigatedFromAsync(donavargs);
             }
 
+            _goingBack = true;
             await PopAsync();
+            _goingBack = false;
             return true;
         }
 
@@ -152,8 +155,8 @@ namespace Zendanix.Belmerel.XF
             if (page != null)
             {
                 _childparams = parameter;
-                // The result is always false, even after a successful push.
                 await PushAsync(page, true);
+                return true;
             }
 
             return false;

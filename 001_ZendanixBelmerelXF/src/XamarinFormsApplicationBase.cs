@@ -115,8 +115,9 @@ namespace Zendanix.Belmerel.XF
         }
 
         /// <summary>
-        /// Called on start or resume. A cold start cleans temp files and reloads data and settings;
-        /// a resume from suspension restores navigation only. The alive event is set in both cases.
+        /// Called on start or resume. A cold start cleans temp files and reloads data and settings,
+        /// and after termination also the saved state; a resume from suspension restores navigation
+        /// only. The alive event is set in both cases.
         /// </summary>
         public virtual void Activated(ApplicationExecutionState previousState)
         {
@@ -137,6 +138,13 @@ namespace Zendanix.Belmerel.XF
 
                 //Restore persistent settings
                 LoadSettings();
+
+                //Restore the state saved before termination
+                if (previousState == ApplicationExecutionState.Terminated)
+                {
+                    AppStateManager.Current.RestoreState();
+                    LoadState();
+                }
             }
             else if (previousState == ApplicationExecutionState.Suspended)
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms.Platform.Stub;
 using Xunit;
@@ -6,13 +7,29 @@ using Zendanix.Belmerel.XF;
 
 namespace ZendanixBelmerel.Tests
 {
+    /// <summary>
+    /// A view logic that records what its page asks of it.
+    /// </summary>
+    public class RecordingLogic : ViewLogicBase
+    {
+        public readonly List<string> Calls = new List<string>();
+        public bool Veto;
+
+        public override Task LoadDataAsync() { Calls.Add("Load"); return Task.CompletedTask; }
+        public override Task RefreshDataAsync() { Calls.Add("Refresh"); return Task.CompletedTask; }
+        public override void NavigatedFrom(bool isBackNavigation) => Calls.Add("From");
+        public override Task<bool> NavigatingFromAsync(bool isBackNavigation) { Calls.Add("Leaving"); return Task.FromResult(!Veto); }
+        public Task Raise(ViewRequestArgs args) => ViewActionRequestTarget(args);
+    }
+
     [ViewRegistration("First", DeviceFormEnum.Phone, DevicePlatformEnum.AndroidPhone)]
     public class FirstPage : PageBase
     {
         protected override ViewLogicBase CreateViewLogic() => new FirstLogic();
+        public RecordingLogic VL => (RecordingLogic)BindingContext;
     }
 
-    public class FirstLogic : ViewLogicBase
+    public class FirstLogic : RecordingLogic
     {
         public override void Initialize() => Parameters["title"] = null;
     }
@@ -21,38 +38,93 @@ namespace ZendanixBelmerel.Tests
     public class SecondPage : PageBase
     {
         protected override ViewLogicBase CreateViewLogic() => new SecondLogic();
+        public RecordingLogic VL => (RecordingLogic)BindingContext;
     }
 
-    public class SecondLogic : ViewLogicBase
+    public class SecondLogic : RecordingLogic
     {
-        public bool Loaded;
-
-        public override void Initialize() => Parameters["key"] = null;
-
-        public override Task LoadDataAsync()
+        public override void Initialize()
         {
-            Loaded = true;
-            return Task.CompletedTask;
+            Parameters["a"] = null;
+            Parameters["b"] = null;
         }
     }
 
     public class NavigationTests
     {
-        [Fact]
-        public async Task NavigateAsyncHandsTheParameterToTheNewPagesLogicAndLoadsIt()
+        /// <summary>
+        /// The app with a NavigationFrame as RootFrame and its first page shown, as the host starts it.
+        /// </summary>
+        internal static async Task<NavigationFrame> StartWithFirstPage(string parameter = "title=Hello")
         {
             var app = TestApp.Start();
             var first = new FirstPage();
             var frame = new NavigationFrame("Root", first);
             FormsPlatform.Attach(frame);
             app.RootFrame = frame;
-            await first.NavigatedToAsync(new NavigationEventArgs(NavigationMode.New, null));
+            await first.NavigatedToAsync(new NavigationEventArgs(NavigationMode.New, parameter));
+            return frame;
+        }
 
-            await frame.NavigateAsync(typeof(SecondPage), "key=value");
+        [Fact]
+        public async Task NavigateAsyncHandsTheDeclaredParametersToTheNewPagesLogicAndLoadsIt()
+        {
+            var frame = await StartWithFirstPage();
+            var first = (FirstPage)frame.CurrentPage;
 
-            var logic = Assert.IsType<SecondLogic>(Assert.IsType<SecondPage>(frame.CurrentPage).BindingContext);
-            Assert.Equal("value", logic.Parameters["key"]);
-            Assert.True(logic.Loaded);
+            Assert.True(await frame.NavigateAsync(typeof(SecondPage), "a=1&b=x=y&c=3"));
+
+            var logic = ((SecondPage)frame.CurrentPage).VL;
+            Assert.Equal("1", logic.Parameters["a"]);
+            Assert.Equal("x=y", logic.Parameters["b"]);
+            Assert.False(logic.Parameters.ContainsKey("c"));
+            Assert.Equal(new[] { "Load" }, logic.Calls);
+            Assert.Contains("From", first.VL.Calls);
+            Assert.True(frame.CanGoBack);
+        }
+
+        [Fact]
+        public async Task GoBackAsyncAsksTheLeftPageOnceAndRefreshesThePageReturnedTo()
+        {
+            var frame = await StartWithFirstPage();
+            var first = (FirstPage)frame.CurrentPage;
+            await frame.NavigateAsync(typeof(SecondPage), "a=1");
+            var second = (SecondPage)frame.CurrentPage;
+            var secondLogic = second.VL;
+
+            secondLogic.Veto = true;
+            Assert.False(await frame.GoBackAsync());
+            Assert.Same(second, frame.CurrentPage);
+
+            secondLogic.Veto = false;
+            secondLogic.Calls.Clear();
+            Assert.True(await frame.GoBackAsync());
+            Assert.Same(first, frame.CurrentPage);
+            Assert.Equal(new[] { "Leaving", "From" }, secondLogic.Calls);
+            Assert.Equal("Refresh", first.VL.Calls[^1]);
+            Assert.False(frame.CanGoBack);
+
+            // A back request at the root leaves the root page alone.
+            first.VL.Calls.Clear();
+            await first.VL.Raise(new NavigateBackRequestArgs());
+            Assert.Empty(first.VL.Calls);
+            Assert.Same(first, frame.CurrentPage);
+        }
+
+        [Fact]
+        public async Task APageLeftForwardIsRestoredFromItsSavedStateWhenANewInstanceArrivesByBack()
+        {
+            var frame = await StartWithFirstPage("title=Saved title");
+            await frame.NavigateAsync(typeof(SecondPage), "a=1");
+
+            var pageState = AppStateManager.Current.GetFrameState(frame).PageStates[typeof(FirstPage).FullName];
+            Assert.Equal("Saved", pageState[typeof(FirstPage).FullName]);
+
+            var restored = new FirstPage { NavigationService = frame };
+            await restored.NavigatedToAsync(new NavigationEventArgs(NavigationMode.Back, null));
+
+            Assert.Equal("Saved title", restored.VL.Parameters["title"]);
+            Assert.Equal(new[] { "Refresh" }, restored.VL.Calls);
         }
     }
 }

@@ -273,13 +273,10 @@ namespace Zendanix.Belmerel.XF.Controls
 
                 case NotifyCollectionChangedAction.Remove:
 
-                    // RemoveAt with a rising index assumes removed items were contiguous. After
-                    // the first removal the following child shifts down, so for more than one item
-                    // this index steps past the intended ones.
                     index = args.OldStartingIndex;
                     foreach (object item in args.OldItems)
                     {
-                        _wrapgridlayout.Children.RemoveAt(index++);
+                        _wrapgridlayout.Children.RemoveAt(index);
                     }
 
                     break;

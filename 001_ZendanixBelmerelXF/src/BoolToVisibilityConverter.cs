@@ -73,8 +73,8 @@ namespace Zendanix.Belmerel.XF
         }
 
         /// <summary>
-        /// Mirrors Convert: true with parameter 1 gives true and without it gives false, so it does
-        /// not undo Convert. Non-bool input gives null.
+        /// Undoes Convert: true gives true, or false when inverted with parameter 1. Non-bool input
+        /// gives null.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo ci)
         {
@@ -88,11 +88,11 @@ namespace Zendanix.Belmerel.XF
 
                 if ((bool)value)
                 {
-                    return x == 1 ? true : false;
+                    return x == 1 ? false : true;
                 }
                 else
                 {
-                    return x == 1 ? false : true;
+                    return x == 1 ? true : false;
                 }
             }
             else

@@ -63,10 +63,10 @@ namespace Zendanix.Belmerel.XF
         }
 
         /// <summary>
-        /// Default is private, so XAML cannot assign it. Any platform with no value set therefore
-        /// gets null.
+        /// Default is the content property, so a value written as element content becomes the
+        /// fallback for any platform with no value set.
         /// </summary>
-        object Default { get; set; }
+        public object Default { get; set; }
 
         public object ProvideValue(IServiceProvider serviceProvider)
         {

@@ -29,9 +29,6 @@ namespace Zendanix.Belmerel.XF
                 IEnumerable o = (IEnumerable)value;
                 List<object> list = new List<object>();
                 IEnumerator e = o.GetEnumerator();
-                // Many enumerators throw NotSupportedException from Reset, and iterator blocks
-                // always do.
-                e.Reset();
 
                 // The loop stops at N items or at the end of the sequence, so N = 5 on three items
                 // gives three.

@@ -34,13 +34,12 @@ namespace Zendanix.Belmerel.XF
 
             if (value is TimeSpan)
             {
-                // TimeSpan has no "t" custom format, so string.Format raises FormatException here
-                // for any value.
-                return string.Format("{0:t}", value);
+                // The general short format leaves out zero days, so 2 h 5 min 3 s gives "2:05:03".
+                return string.Format("{0:g}", value);
             }
             else if (value is TimeSpan?)
             {
-                return string.Format("{0:t}", ((TimeSpan?)value).Value);
+                return string.Format("{0:g}", ((TimeSpan?)value).Value);
             }
             else
             {

@@ -104,15 +104,15 @@ namespace Zendanix.Belmerel.XF
                 reverse = false;
             }
 
-            // Without "revert" a visible value gives false and a hidden one gives true, which is
-            // the opposite of the visible flag.
+            // Without "revert" a visible value gives true and a hidden one gives false; "revert"
+            // inverts that.
             if (visible)
             {
-                return reverse ? true : false;
+                return reverse ? false : true;
             }
             else
             {
-                return !reverse;
+                return reverse;
             }
         }
 

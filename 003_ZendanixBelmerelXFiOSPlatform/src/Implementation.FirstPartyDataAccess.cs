@@ -111,13 +111,9 @@ namespace Zendanix.Belmerel.XFiOSPlatform
             throw new System.NotImplementedException("Not implemented at iOS.");
         }
 
-        /// <summary>
-        /// Nothing is opened on this platform. The method only breaks into an attached debugger.
-        /// </summary>
         public async Task StartWebBrowser(WebBrowserRequestArgs args)
         {
-            if (System.Diagnostics.Debugger.IsAttached)
-                System.Diagnostics.Debugger.Break();
+            await Xamarin.Essentials.Browser.OpenAsync(args.Url);
         }
 
         /// <summary>

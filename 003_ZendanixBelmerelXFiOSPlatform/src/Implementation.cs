@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System;
 using System.Security;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Zendanix.Belmerel.XFiOSPlatform.XFiOSImplementation))]
 namespace Zendanix.Belmerel.XFiOSPlatform
 {
     /// <summary>

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.ApplicationModel.Contacts;
 using Windows.Devices.Geolocation;
@@ -21,6 +20,8 @@ using Windows.UI.Popups;
 using Windows.UI.ViewManagement;
 using Xamarin.Forms;
 using Contact = Zendanix.Belmerel.Mobile.UserAccountData.Contact;
+
+[assembly: Dependency(typeof(Zendanix.Belmerel.XFUWPPlatform.XFUWPImplementation))]
 
 namespace Zendanix.Belmerel.XFUWPPlatform
 {
@@ -235,6 +236,8 @@ namespace Zendanix.Belmerel.XFUWPPlatform
 
         public async Task RegisterUnhandledExceptionHandler()
         {
+            Windows.UI.Xaml.Application.Current.UnhandledException -= Application_UnhandledException;
+            Windows.UI.Xaml.Application.Current.UnhandledException += Application_UnhandledException;
         }
 
         private void Application_UnhandledException(object sender, Windows.UI.Xaml.UnhandledExceptionEventArgs e)
@@ -416,7 +419,7 @@ namespace Zendanix.Belmerel.XFUWPPlatform
                     contact.LastName = con.LastName;
                     contact.NickName = con.Nickname;
                     contact.NamePrefix = con.HonorificNamePrefix;
-                    contact.NamePrefix = con.HonorificNameSuffix;
+                    contact.NameSuffix = con.HonorificNameSuffix;
                     var bday = con.ImportantDates.FirstOrDefault(x => x.Kind == ContactDateKind.Birthday);
                     if (bday != null)
                     {
@@ -541,6 +544,7 @@ namespace Zendanix.Belmerel.XFUWPPlatform
 
         public async Task StartWebBrowser(WebBrowserRequestArgs args)
         {
+            await Xamarin.Essentials.Browser.OpenAsync(args.Url);
         }
 
         public async Task ShowMessageBox(Xamarin.Forms.Page page, string caption, string message, string buttoncaption)

@@ -1,17 +1,19 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Zendanix.Belmerel.Shared
 {
     /// <summary>
-    /// Runs asynchronous work to its end from synchronous code. The work runs on the thread pool,
-    /// so waiting on the UI thread does not deadlock.
+    /// Runs asynchronous work to its end from synchronous code. On a thread with a
+    /// synchronization context (the UI thread) the work runs on the thread pool, so waiting does
+    /// not deadlock; elsewhere it runs on the calling thread.
     /// </summary>
     public static class BelmerelTask
     {
         public static T Sync<T>(Func<Task<T>> func)
         {
-            return Task.Run(func).GetAwaiter().GetResult();
+            return (SynchronizationContext.Current == null ? func() : Task.Run(func)).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -31,7 +33,7 @@ namespace Zendanix.Belmerel.Shared
 
         public static void Sync(Func<Task> func)
         {
-            Task.Run(func).GetAwaiter().GetResult();
+            (SynchronizationContext.Current == null ? func() : Task.Run(func)).GetAwaiter().GetResult();
         }
 
         public static T Sync<T>(this Task<T> task)

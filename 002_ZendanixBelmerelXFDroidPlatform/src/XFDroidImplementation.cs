@@ -1,4 +1,3 @@
-using Android;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -14,12 +13,9 @@ using Zendanix.Belmerel.Shared;
 using Zendanix.Belmerel.Shared.Storage;
 using Zendanix.Belmerel.Shared.Storage.LocalFS;
 using Zendanix.Belmerel.XF;
-using Zendanix.Belmerel.XF.View.Controls;
 using AndroidNet = Android.Net;
 using Java.IO;
 using Java.Lang;
-using Java.Nio.Channels;
-using Java.Util;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -29,10 +25,9 @@ using System.Threading.Tasks;
 using System.Timers;
 using Xamarin.Forms;
 using StreamReader = System.IO.StreamReader;
-using AndroidNetwork = Android.Net.Network;
-using NetworkCapabilities = Android.Net.NetworkCapabilities;
 using static Android.Provider.ContactsContract.CommonDataKinds;
-using static Zendanix.Belmerel.Shared.BelmerelLog;
+
+[assembly: Dependency(typeof(Zendanix.Belmerel.XFDroidPlatform.XFDroidImplementation))]
 
 
 namespace Zendanix.Belmerel.XFDroidPlatform
@@ -193,10 +188,6 @@ namespace Zendanix.Belmerel.XFDroidPlatform
                     // a scale of 0 would yield infinity or NaN before the cast.
                     info.BatteryLevel = (int)System.Math.Floor(level * 100d / scale);
 
-
-                    // Status starts as null, and "|=" on a null flags value stays null, so the
-                    // plug and state flags below are never actually combined into a value.
-                    info.Status = null;
                     var status = batteryStatus.GetIntExtra(BatteryManager.ExtraStatus, -1);
                     var isCharging = status == (int)Android.OS.BatteryStatus.Charging || status == (int)Android.OS.BatteryStatus.Full;
 
@@ -699,6 +690,7 @@ namespace Zendanix.Belmerel.XFDroidPlatform
 
         public async Task StartWebBrowser(WebBrowserRequestArgs args)
         {
+            await Xamarin.Essentials.Browser.OpenAsync(args.Url);
         }
 
         public async Task ShowMessageBox(Xamarin.Forms.Page page, string caption, string message, string buttoncaption)

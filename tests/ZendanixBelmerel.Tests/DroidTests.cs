@@ -19,6 +19,7 @@ using Zendanix.Belmerel.Mobile.UserAccountData;
 using Zendanix.Belmerel.Shared;
 using Zendanix.Belmerel.XF;
 using Zendanix.Belmerel.XFDroidPlatform;
+using Android.Provider;
 using static Android.Provider.ContactsContract;
 using static Android.Provider.ContactsContract.CommonDataKinds;
 using DroidAccount = Android.Accounts.Account;
@@ -37,14 +38,6 @@ namespace ZendanixBelmerel.Tests
 
     public class DroidTests
     {
-        /// <summary>Starts the app with the Android implementation, as the Android app class does.</summary>
-        static T Start<T>() where T : TestApp, new()
-        {
-            FormsPlatform.Init(Device.Android, TargetIdiom.Phone);
-            DependencyService.Register<IBelmerelXFPlatformAbstraction, XFDroidImplementation>();
-            return new T();
-        }
-
         static IBelmerelXFPlatformAbstraction Platform => DependencyService.Get<IBelmerelXFPlatformAbstraction>(DependencyFetchTarget.GlobalInstance);
 
         static Dictionary<string, string> Row(params string[] pairs)
@@ -63,7 +56,7 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task DeviceIdentityAndKindComeFromTheBuildTheDisplayAndTheIdiom()
         {
-            var app = Start<TestApp>();
+            var app = TestApp.Start<TestApp>();
             Build.Serial = "R58M40";
             Build.Host = "pixel-host";
             Build.Manufacturer = "google";
@@ -113,7 +106,7 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task PowerInfoCombinesThePlugAndChargeFlagsOfTheBatteryBroadcast()
         {
-            var app = Start<TestApp>();
+            var app = TestApp.Start<TestApp>();
 
             Battery(45, 50, BatteryStatus.Charging, (int)BatteryPlugged.Usb);
             var info = await app.GetPowerInfoAsync();
@@ -135,11 +128,11 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public void LocalAndTempFoldersAreTheAppsFilesAndCacheOrExternalStorage()
         {
-            var app = Start<TestApp>();
+            var app = TestApp.Start<TestApp>();
             Assert.Equal(Android.App.Application.Context.FilesDir.Path, app.LocalFolder.FullPath);
             Assert.Equal(Android.App.Application.Context.CacheDir.Path, app.TempFolder.FullPath);
 
-            var external = Start<ExternalStorageApp>();
+            var external = TestApp.Start<ExternalStorageApp>();
             string folder = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.Path, external.ApplicationName);
             Assert.Equal(folder, external.LocalFolder.FullPath);
             Assert.True(Directory.Exists(folder));
@@ -148,7 +141,7 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task UnhandledExceptionIsLoggedAndMarksTheAppFailed()
         {
-            var app = Start<TestApp>();
+            var app = TestApp.Start<TestApp>();
             await app.ClearAppFailedFlag();
             await app.ClearErrorLog();
             AndroidDevice.ExitStatus = null;
@@ -171,7 +164,7 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task NestedScreenLockRequestsKeepOneWakeLockUntilTheLastRelease()
         {
-            Start<TestApp>();
+            TestApp.Start<TestApp>();
             await Platform.RequestScreenLockPrevent();
             await Platform.RequestScreenLockPrevent();
             await Platform.ReleaseScreenLockPrevent();
@@ -185,7 +178,7 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task ReverseGeocodingGivesTheNearestAddresses()
         {
-            Start<TestApp>();
+            TestApp.Start<TestApp>();
             var place = (await Platform.GetGeolocationFromCoordinates(new GeoCoordinate { Latitude = 52.5163, Longitude = 13.3777 }))[0];
 
             Assert.Equal(new[] { "Pariser Platz 1", "10117", "Berlin", "Mitte", "Berlin", "Berlin", "Germany", "DE" },
@@ -197,7 +190,7 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task UserInfoComesFromTheFirstEmailGoogleAccount()
         {
-            var app = Start<TestApp>();
+            var app = TestApp.Start<TestApp>();
             AndroidDevice.Accounts = new List<DroidAccount>
             {
                 new DroidAccount("anna.maria.berg@example.com", "com.example"),
@@ -223,11 +216,11 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task ContactsAreReadWithTheirDataSortedAndBlankNamesDropped()
         {
-            var app = Start<TestApp>();
+            var app = TestApp.Start<TestApp>();
             const string photo = "content://com.android.contacts/contacts/1/photo";
-            string id = Contacts.InterfaceConsts.Id, name = Contacts.InterfaceConsts.DisplayName, cid = Data.InterfaceConsts.ContactId, type = Data.InterfaceConsts.Mimetype;
+            string id = ContactsContract.Contacts.InterfaceConsts.Id, name = ContactsContract.Contacts.InterfaceConsts.DisplayName, cid = Data.InterfaceConsts.ContactId, type = Data.InterfaceConsts.Mimetype;
             AndroidDevice.Providers.Clear();
-            Table(Contacts.ContentUri, Row(id, "1", name, "Zoe Adler", Contacts.InterfaceConsts.PhotoThumbnailUri, photo), Row(id, "2", name, "Bert Brandt"), Row(id, "3", name, " "));
+            Table(ContactsContract.Contacts.ContentUri, Row(id, "1", name, "Zoe Adler", ContactsContract.Contacts.InterfaceConsts.PhotoThumbnailUri, photo), Row(id, "2", name, "Bert Brandt"), Row(id, "3", name, " "));
             Table(Data.ContentUri, Row(cid, "1", type, Nickname.ContentItemType, Nickname.Name, "Zo"),
                 Row(cid, "1", type, StructuredName.ContentItemType, StructuredName.GivenName, "Zoe", StructuredName.FamilyName, "Adler", StructuredName.Prefix, "Dr.", StructuredName.Suffix, "PhD"),
                 Row(cid, "2", type, StructuredName.ContentItemType, StructuredName.GivenName, "Bert", StructuredName.FamilyName, "Brandt"));
@@ -257,7 +250,7 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task MessageBoxesAndTheBrowserOpenThroughFormsAndEssentials()
         {
-            Start<TestApp>();
+            TestApp.Start<TestApp>();
             var page = new ContentPage();
             FormsPlatform.Attach(page);
             var alerts = new List<AlertArguments>();
@@ -280,7 +273,7 @@ namespace ZendanixBelmerel.Tests
         [Fact]
         public async Task ShareFilesActivityOffersContentUrisAndRaisesFilesShared()
         {
-            Start<SharingApp>();
+            TestApp.Start<SharingApp>();
             var context = Android.App.Application.Context;
             string[] files = { Path.Combine(context.FilesDir.Path, "report.pdf"), Path.Combine(context.CacheDir.Path, "photo.jpg") };
             foreach (string file in files)
@@ -300,7 +293,7 @@ namespace ZendanixBelmerel.Tests
                 Assert.Equal(files, done.Filenames);
 
                 // Without the app's file provider authority the share fails with the exception.
-                Start<TestApp>();
+                TestApp.Start<TestApp>();
                 shared = new TaskCompletionSource<FilesSharedEventArgs>();
                 context.StartActivity(new Intent(context, typeof(ShareFilesActivity)).PutExtra(ShareFilesActivity.ExtraId, 8).PutExtra(ShareFilesActivity.ExtraFilesToShare, files));
                 done = await shared.Task.WaitAsync(TimeSpan.FromSeconds(10));

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Resources;
 using System.Runtime.Serialization;
 using Xamarin.Forms;
@@ -6,6 +8,7 @@ using Xamarin.Forms.Platform.Stub;
 using Xunit;
 using Zendanix.Belmerel.Shared;
 using Zendanix.Belmerel.XF;
+using Zendanix.Belmerel.XFDroidPlatform;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -31,13 +34,23 @@ namespace ZendanixBelmerel.Tests
 
         public override bool IsDebugMode => Debug;
 
+        public static TestApp Start(bool clean = true) => Start<TestApp>(clean);
+
         /// <summary>
-        /// Starts the Forms stand-in and creates the app, as the platform's app class does.
+        /// Starts the Forms stand-in with the Android implementation and creates the app, as the
+        /// Android app class does; a clean start has empty local and temp folders.
         /// </summary>
-        public static TestApp Start()
+        public static T Start<T>(bool clean = true) where T : TestApp, new()
         {
             FormsPlatform.Init(Device.Android, TargetIdiom.Phone);
-            return new TestApp();
+            DependencyService.Register<IBelmerelXFPlatformAbstraction, XFDroidImplementation>();
+            var app = new T();
+            if (clean)
+            {
+                foreach (string file in Directory.GetFiles(app.LocalFolder.FullPath).Concat(Directory.GetFiles(app.TempFolder.FullPath)))
+                    File.Delete(file);
+            }
+            return app;
         }
     }
 

@@ -8,7 +8,9 @@ using Android.Stub;
 using Xamarin.Forms;
 using Xunit;
 using Zendanix.Belmerel.Shared;
+using Xamarin.Forms.Platform.Stub;
 using Zendanix.Belmerel.XF;
+using Zendanix.Belmerel.XF.Extensions;
 
 namespace ZendanixBelmerel.Tests
 {
@@ -192,6 +194,49 @@ namespace ZendanixBelmerel.Tests
             Assert.Single(AndroidDevice.HeldWakeLocks);
             await onUI(app.ReleaseScreenLockPrevent);
             Assert.Empty(AndroidDevice.HeldWakeLocks);
+        }
+    
+        [Fact]
+        public async Task TheDeviceIDIsReadOnceAndTheOtherDeviceServicesAskThePlatform()
+        {
+            var app = TestApp.Start();
+            Android.OS.Build.Serial = "FIRST";
+            Assert.Equal("FIRST", app.DeviceID);
+            Android.OS.Build.Serial = "SECOND";
+            Assert.Equal("FIRST", app.DeviceID);
+            Assert.Null(app.SSID);
+
+            var places = await new GeoCoordinate { Latitude = 48.1374, Longitude = 11.5755 }.GetGeolocationFromCoordinatesAsync();
+            Assert.Equal("München", places.Single().City);
+        }
+
+        [Fact]
+        public async Task APageSizeChangeFiresTheOrientationEventOncePerOrientation()
+        {
+            var app = TestApp.Start();
+            app.Initialize();
+            int fired = 0;
+            Action<ScreenOrientationChangedArgs> handler = _ => Interlocked.Increment(ref fired);
+            EventBroadcaster.Current.Subscribe(handler);
+            try
+            {
+                var page = new FirstPage();
+                FormsPlatform.Attach(page);
+                AndroidDevice.Rotation = Android.Views.SurfaceOrientation.Rotation0;
+                page.Layout(new Rectangle(0, 0, 400, 800));
+                page.Layout(new Rectangle(0, 0, 400, 700));
+                AndroidDevice.Rotation = Android.Views.SurfaceOrientation.Rotation90;
+                page.Layout(new Rectangle(0, 0, 800, 400));
+
+                for (int i = 0; i < 100 && fired < 2; i++)
+                    await Task.Delay(20);
+                await Task.Delay(100);
+                Assert.Equal(2, fired);
+            }
+            finally
+            {
+                EventBroadcaster.Current.Unsubscribe(handler);
+            }
         }
     }
 }

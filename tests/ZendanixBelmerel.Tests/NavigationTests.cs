@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Stub;
 using Xunit;
 using Zendanix.Belmerel.Shared;
@@ -48,6 +51,21 @@ namespace ZendanixBelmerel.Tests
             Parameters["a"] = null;
             Parameters["b"] = null;
         }
+    }
+
+    /// <summary>
+    /// Counts the logics its page creates; its state holds a type the serializer does not know.
+    /// </summary>
+    [ViewRegistration("Counted", DeviceFormEnum.Phone, DevicePlatformEnum.AndroidPhone)]
+    public class CountedPage : PageBase
+    {
+        public static int Created;
+        protected override ViewLogicBase CreateViewLogic() { Created++; return new UnserializableLogic(); }
+    }
+
+    public class UnserializableLogic : RecordingLogic
+    {
+        public override void SaveState(Dictionary<string, object> state) => state["unknown"] = new Version(1, 0);
     }
 
     public class NavigationTests
@@ -125,6 +143,85 @@ namespace ZendanixBelmerel.Tests
 
             Assert.Equal("Saved title", restored.VL.Parameters["title"]);
             Assert.Equal(new[] { "Refresh" }, restored.VL.Calls);
+        }
+    
+        [Fact]
+        public async Task NavigationRequestsOfALogicGoThroughItsPageAndGlobalOnesThroughTheRootFrame()
+        {
+            var frame = await StartWithFirstPage();
+            XamarinFormsApplicationBase.Current.Initialize();
+            var first = (FirstPage)frame.CurrentPage;
+
+            await first.VL.Raise(new NavigateToRequestArgs("Second", new Dictionary<string, string> { { "a", "1" }, { "b", "2" } }));
+            var second = (SecondPage)frame.CurrentPage;
+            Assert.Equal(new[] { "1", "2" }, new[] { second.VL.Parameters["a"], second.VL.Parameters["b"] });
+            await second.VL.Raise(new NavigateBackRequestArgs());
+            Assert.Same(first, frame.CurrentPage);
+
+            var otherFirst = new FirstPage();
+            var other = new NavigationFrame("Other", otherFirst);
+            await otherFirst.NavigatedToAsync(new NavigationEventArgs(NavigationMode.New, null));
+            await otherFirst.VL.Raise(new GlobalNavigationRequestArgs("Second", new Dictionary<string, string> { { "a", "global" } }));
+            Assert.Same(otherFirst, other.CurrentPage);
+            Assert.Equal("global", ((SecondPage)frame.CurrentPage).VL.Parameters["a"]);
+        }
+
+        [Fact]
+        public async Task MessageBoxBrowserAndShareRequestsReachThePlatform()
+        {
+            var frame = await StartWithFirstPage();
+            var logic = ((FirstPage)frame.CurrentPage).VL;
+            var buttons = new List<string>();
+            FormsPlatform.AlertAnswer = args => { buttons.Add(args.Accept + "/" + args.Cancel); return args.Accept == "Ja"; };
+            try
+            {
+                var requests = new[] { MessageButton.Ok, MessageButton.OkCancel, MessageButton.YesNo }.Select(b => new MessageBoxRequestArgs("Caption", "Text", b)).ToList();
+                foreach (var request in requests)
+                    await logic.Raise(request);
+                Assert.Equal(new[] { MessageResult.Ok, MessageResult.Cancel, MessageResult.Yes }, requests.Select(r => r.Result));
+                Assert.Equal(new[] { "/Ok", "Ok/Cancel", "Ja/Nein" }, buttons);
+                await Assert.ThrowsAsync<NotImplementedException>(() => logic.Raise(new MessageBoxRequestArgs("Caption", "Text", MessageButton.YesNoCancel)));
+            }
+            finally
+            {
+                FormsPlatform.AlertAnswer = _ => true;
+            }
+
+            await logic.Raise(new WebBrowserRequestArgs("https://example.org/help"));
+            Assert.Equal("https://example.org/help", Browser.LastOpenedUri);
+
+            Share.LastFiles = null;
+            await logic.Raise(new ShareFilesRequestArgs("Nothing", new List<string>()));
+            Assert.Null(Share.LastFiles);
+            await logic.Raise(new ShareFilesRequestArgs("One", new List<string> { "/data/a.txt" }));
+            Assert.Equal(new[] { "/data/a.txt" }, Share.LastFiles);
+            await logic.Raise(new ShareFilesRequestArgs("Two", new List<string> { "/data/a.txt", "/data/b.txt" }));
+            Assert.Equal(new[] { "/data/a.txt", "/data/b.txt" }, Share.LastFiles);
+            Assert.Equal("Two", Share.LastTitle);
+        }
+
+        [Fact]
+        public async Task APagesViewIDPrefixesItsTranslations()
+        {
+            var frame = await StartWithFirstPage();
+            var first = (FirstPage)frame.CurrentPage;
+
+            Assert.Equal("First", first.GetViewID());
+            Assert.Equal("The first page", first.GetStringTranslation("Title", "default"));
+            Assert.Equal("default", first.GetStringTranslation("Greeting", "default"));
+        }
+
+        [Fact]
+        public async Task DebugModeRoundTripsTheLogicStateWithoutStoppingNavigationWhenItFails()
+        {
+            var frame = await StartWithFirstPage();
+            ((TestApp)XamarinFormsApplicationBase.Current).Debug = true;
+            CountedPage.Created = 0;
+
+            Assert.True(await frame.NavigateAsync(typeof(CountedPage), null));
+
+            Assert.Equal(2, CountedPage.Created);
+            Assert.Equal(new[] { "Load" }, ((RecordingLogic)frame.CurrentPage.BindingContext).Calls);
         }
     }
 }

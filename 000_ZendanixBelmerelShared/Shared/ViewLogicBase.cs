@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace Zendanix.Belmerel.Shared
@@ -7,9 +9,10 @@ namespace Zendanix.Belmerel.Shared
     /// <summary>
     /// The view model of a page. A logic declares its navigation parameters in Initialize; the
     /// page fills them before LoadDataAsync, and SaveState/LoadState carry them in the page
-    /// state, so a restored logic has them again.
+    /// state, so a restored logic has them again. It is its page's binding context, so it tells
+    /// the bindings of the values that change.
     /// </summary>
-    public abstract class ViewLogicBase
+    public abstract class ViewLogicBase : INotifyPropertyChanged
     {
         private const string ParameterStatePrefix = "VLParameter_";
 
@@ -26,6 +29,13 @@ namespace Zendanix.Belmerel.Shared
         /// The view ID of the page the user came from.
         /// </summary>
         public string NavigatedFromView { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
 
         public string VLName
         {

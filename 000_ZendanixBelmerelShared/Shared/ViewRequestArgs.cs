@@ -14,9 +14,12 @@ namespace Zendanix.Belmerel.Shared
     {
     }
 
-    public class NavigateToRequestArgs : ViewRequestArgs
+    /// <summary>
+    /// A request for the view registered under ViewID, with its navigation parameters.
+    /// </summary>
+    public abstract class ViewIDRequestArgs : ViewRequestArgs
     {
-        public NavigateToRequestArgs(string viewID, Dictionary<string, string> parameters = null)
+        protected ViewIDRequestArgs(string viewID, Dictionary<string, string> parameters)
         {
             ViewID = viewID;
             Parameters = parameters ?? new Dictionary<string, string>();
@@ -24,56 +27,49 @@ namespace Zendanix.Belmerel.Shared
 
         public string ViewID { get; }
         public Dictionary<string, string> Parameters { get; }
+    }
+
+    public class NavigateToRequestArgs : ViewIDRequestArgs
+    {
+        public NavigateToRequestArgs(string viewID, Dictionary<string, string> parameters = null) : base(viewID, parameters)
+        {
+        }
     }
 
     /// <summary>
     /// Navigates the application's root frame instead of the page's own.
     /// </summary>
-    public class GlobalNavigationRequestArgs : ViewRequestArgs
+    public class GlobalNavigationRequestArgs : ViewIDRequestArgs
     {
-        public GlobalNavigationRequestArgs(string viewID, Dictionary<string, string> parameters = null)
+        public GlobalNavigationRequestArgs(string viewID, Dictionary<string, string> parameters = null) : base(viewID, parameters)
         {
-            ViewID = viewID;
-            Parameters = parameters ?? new Dictionary<string, string>();
         }
-
-        public string ViewID { get; }
-        public Dictionary<string, string> Parameters { get; }
     }
 
     /// <summary>
     /// Shows the view as the detail page of a master-detail or flyout page.
     /// </summary>
-    public class ShowDetailPageArgs : ViewRequestArgs
+    public class ShowDetailPageArgs : ViewIDRequestArgs
     {
-        public ShowDetailPageArgs(string viewID, Dictionary<string, string> parameters = null)
+        public ShowDetailPageArgs(string viewID, Dictionary<string, string> parameters = null) : base(viewID, parameters)
         {
-            ViewID = viewID;
-            Parameters = parameters ?? new Dictionary<string, string>();
         }
-
-        public string ViewID { get; }
-        public Dictionary<string, string> Parameters { get; }
     }
 
     /// <summary>
     /// With DelayedLoad the tab's page loads on its first selection.
     /// </summary>
-    public class AddTabRequestArgs : ViewRequestArgs
+    public class AddTabRequestArgs : ViewIDRequestArgs
     {
-        public AddTabRequestArgs(string tabID, string viewID, string caption, string icon = null, bool delayedLoad = false, Dictionary<string, string> parameters = null)
+        public AddTabRequestArgs(string tabID, string viewID, string caption, string icon = null, bool delayedLoad = false, Dictionary<string, string> parameters = null) : base(viewID, parameters)
         {
             TabID = tabID;
-            ViewID = viewID;
-            Parameters = parameters ?? new Dictionary<string, string>();
             Caption = caption;
             Icon = icon;
             DelayedLoad = delayedLoad;
         }
 
         public string TabID { get; }
-        public string ViewID { get; }
-        public Dictionary<string, string> Parameters { get; }
         public string Caption { get; }
         public string Icon { get; }
         public bool DelayedLoad { get; }

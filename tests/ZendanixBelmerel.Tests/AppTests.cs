@@ -70,6 +70,7 @@ namespace ZendanixBelmerel.Tests
             app.CommunicationBag = new TestBag { Note = "kept" };
             ((TestData)app.DataContext).Items.Add("saved");
             app.Deactivated();
+            frame.Dispose();
 
             var restarted = TestApp.Start(clean: false);
             var newFrame = new NavigationFrame("Root", new FirstPage());

@@ -164,6 +164,7 @@ namespace ZendanixBelmerel.Tests
             await otherFirst.VL.Raise(new GlobalNavigationRequestArgs("Second", new Dictionary<string, string> { { "a", "global" } }));
             Assert.Same(otherFirst, other.CurrentPage);
             Assert.Equal("global", ((SecondPage)frame.CurrentPage).VL.Parameters["a"]);
+            other.Dispose();
         }
 
         [Fact]

@@ -42,6 +42,8 @@ namespace ZendanixBelmerel.Tests
         /// </summary>
         public static T Start<T>(bool clean = true) where T : TestApp, new()
         {
+            // The previous app's root frame ends with it, as it does when a process ends.
+            (Current?.RootFrame as NavigationFrame)?.Dispose();
             FormsPlatform.Init(Device.Android, TargetIdiom.Phone);
             DependencyService.Register<IBelmerelXFPlatformAbstraction, XFDroidImplementation>();
             var app = new T();

@@ -107,7 +107,7 @@ namespace Zendanix.Belmerel.XF
 
             // save page state
             string pageKey = this.GetType().FullName;
-            FrameState fs = AppStateManager.Current.GetFrameState(NavigationService);
+            FrameState fs = AppStateManager.Current.GetFrameState(this);
             if (fs.PageStates.ContainsKey(pageKey))
             {
                 fs.PageStates[pageKey].Clear();

@@ -118,7 +118,7 @@ namespace Zendanix.Belmerel.XF
 
             }
             string state = GetType().FullName;
-            FrameState framestate = AppStateManager.Current.GetFrameState(NavigationService);
+            FrameState framestate = AppStateManager.Current.GetFrameState(this);
 
             // The existing dictionary is cleared and refilled rather than replaced, so any other
             // holder of that reference sees the new contents.
@@ -149,9 +149,6 @@ namespace Zendanix.Belmerel.XF
             // State is cleared first so nothing from the earlier visit survives when the frame
             // holds no entry for this type.
             State.Clear();
-            // Here the state is looked up by this page, while OnNavigatedFrom looks it up by
-            // NavigationService. The two must resolve to the same frame state for a restore to
-            // work.
             FrameState framestate = AppStateManager.Current.GetFrameState(this);
             if (framestate.PageStates.ContainsKey(state))
             {

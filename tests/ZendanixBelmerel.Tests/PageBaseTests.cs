@@ -50,18 +50,8 @@ namespace ZendanixBelmerel.Tests
         protected override ViewLogicBase CreateViewLogic() => new FirstLogic();
     }
 
-    public class PageBaseTests : IDisposable
+    public class PageBaseTests
     {
-        /// <summary>
-        /// A state save names each registered frame once, so a test's root frame leaves the state
-        /// manager when it ends and the frames nothing holds any more are collected.
-        /// </summary>
-        public void Dispose()
-        {
-            AppStateManager.Current.UnregisterFrame(XamarinFormsApplicationBase.Current.RootFrame);
-            GC.Collect();
-        }
-
         static Dictionary<string, string> P(string key, string value) => new Dictionary<string, string> { [key] = value };
 
         static RecordingLogic VL(object page) => (RecordingLogic)((BindableObject)page).BindingContext;
@@ -240,8 +230,6 @@ namespace ZendanixBelmerel.Tests
                 // the app restarted after termination.
                 await VL(page).Raise(new ShowDetailPageArgs("Second"));
                 await page.NavigatedFromAsync(new NavigationEventArgs(NavigationMode.New, null));
-                // The frames earlier tests left are collected before the save.
-                GC.Collect();
                 XamarinFormsApplicationBase.Current.Deactivated();
                 var app = TestApp.Start(clean: false);
                 app.RootFrame = (INavigationService)again;

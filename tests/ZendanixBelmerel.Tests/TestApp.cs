@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -42,8 +43,9 @@ namespace ZendanixBelmerel.Tests
         /// </summary>
         public static T Start<T>(bool clean = true) where T : TestApp, new()
         {
-            // The previous app's root frame ends with it, as it does when a process ends.
-            (Current?.RootFrame as NavigationFrame)?.Dispose();
+            // The previous app's frames end with it, as they do when its process ends.
+            AppStateManager.Current.UnregisterFrame(Current?.RootFrame);
+            GC.Collect();
             FormsPlatform.Init(Device.Android, TargetIdiom.Phone);
             DependencyService.Register<IBelmerelXFPlatformAbstraction, XFDroidImplementation>();
             var app = new T();

@@ -14,7 +14,7 @@ namespace Android.Stub
     public static class AndroidDevice
     {
         /// <summary>The device's storage: files, cache and sdcard folders are made under it.</summary>
-        public static string Root { get; set; } = Path.Combine(Path.GetTempPath(), "AndroidStandIn-" + Guid.NewGuid().ToString("N"));
+        public static string Root { get; set; } = Path.Combine(Path.GetTempPath(), "AndroidStandIn");
 
         public static string PackageName { get; set; }
 

@@ -2,7 +2,6 @@
 // Windows.Storage.Streams, and System.IO's stream helpers for them): the folders are real
 // directories under a temp root, a stored picture is bytes read through a memory stream.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using Windows.Storage.Streams;
@@ -14,7 +13,7 @@ namespace Windows.Storage
         public static ApplicationData Current { get; } = new ApplicationData();
 
         /// <summary>The directory the app's folders are made in.</summary>
-        public static string Root { get; set; } = Path.Combine(Path.GetTempPath(), "Windows.Stub." + Process.GetCurrentProcess().Id);
+        public static string Root { get; set; } = Path.Combine(Path.GetTempPath(), "Windows.Stub");
 
         public StorageFolder LocalFolder => new StorageFolder(Path.Combine(Root, "LocalState"));
 

@@ -60,7 +60,7 @@ namespace Zendanix.Belmerel.Shared
             {
                 foreach (var handler in handlers)
                     handler(args);
-            }, CancellationToken.None, TaskCreationOptions.None, scheduler ?? TaskScheduler.Default);
+            }, CancellationToken.None, TaskCreationOptions.None, scheduler);
         }
     }
 }

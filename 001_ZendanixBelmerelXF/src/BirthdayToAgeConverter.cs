@@ -74,10 +74,10 @@ namespace Zendanix.Belmerel.XF
             {
                 // Moving the birthday forward to this year's anniversary shows whether it has been
                 // reached. A year difference of 23 with the anniversary still ahead gives a
-                // negative span and shows 22. A span of exactly zero also counts as not reached.
+                // negative span and shows 22. A span of exactly zero counts as reached.
                 birthday = birthday.AddYears(calculatedage);
                 var difference = currentdate - birthday;
-                agestring = string.Format("{0}", difference.TotalMinutes > 0 ? calculatedage : calculatedage - 1);
+                agestring = string.Format("{0}", difference.TotalMinutes >= 0 ? calculatedage : calculatedage - 1);
             }
 
             // The flags are matched as substrings of the parameter. The label is added first so

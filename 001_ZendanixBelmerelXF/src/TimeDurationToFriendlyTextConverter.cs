@@ -106,11 +106,12 @@ namespace Zendanix.Belmerel.XF
                 {
                     // The count is calendar years, less one if the anniversary has not been
                     // reached. For example, 2020-06-01 to 2023-05-01 gives years = 3, the
-                    // anniversary falls after the end, and the result is 2.
+                    // anniversary falls after the end, and the result is 2. An anniversary on the
+                    // end itself counts as reached.
                     start = start.AddYears(years);
                     var timespan = end - start;
 
-                    output = string.Format("{0}", (timespan.TotalMinutes > 0 ? years : years - 1));
+                    output = string.Format("{0}", (timespan.TotalMinutes >= 0 ? years : years - 1));
                     if (!s.Contains("noyear"))
                     {
                         output += BelmerelApplicationBase.Current.GetStringTranslation("AgeConverterYears", "y");

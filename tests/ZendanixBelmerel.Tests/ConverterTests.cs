@@ -221,6 +221,7 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal("-2J", To(duration, (end, start)));
             Assert.Equal("-", To(duration, (end, start), "nonnegative"));
             Assert.Equal("(2)", To(duration, (start, end), "noyear,brackets"));
+            Assert.Equal("5J", To(duration, (new DateTime(2019, 3, 10), new DateTime(2024, 3, 10))));
             var from = new DateTimeOffset(end, TimeSpan.Zero);
             Assert.Equal("6M2W", To(duration, (from, from.AddDays(200))));
             Assert.Equal("jetzt", To(duration, (end, end.AddMinutes(-20))));
@@ -230,6 +231,7 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal("39", To(age, DateTime.Today.AddDays(1).AddYears(-40)));
             Assert.Equal("(Alter 40)", To(age, DateTimeOffset.Now.AddDays(-1).AddYears(-40), "label,brackets"));
             Assert.Equal("6M2W", To(age, (end, end.AddDays(200))));
+            Assert.Equal("35", To(age, (new DateTime(1990, 8, 20), new DateTime(2025, 8, 20))));
             Assert.Equal("", To(age, "x"));
         }
     }

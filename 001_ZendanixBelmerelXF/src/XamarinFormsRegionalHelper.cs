@@ -34,9 +34,9 @@ namespace Zendanix.Belmerel.XF
 			if (value is int || value is decimal || value is float || value is double || value is long) {
 				if (currency) {
                     // Doubled braces escape to literal braces, so 2 decimal places yields the
-                    // format "{0:C2}" and 1234.5 prints as 1,234.50 with the currency symbol in an
-                    // en-US culture.
-                    format = string.Format("{{0:C{0}}}", decimalplaces);
+                    // format "{0:C2}" and 1234.5 prints as $1,234.50 in an en-US culture; without
+                    // the symbol the format is "{0:N2}" and it prints as 1,234.50.
+                    format = string.Format(currencysymbol ? "{{0:C{0}}}" : "{{0:N{0}}}", decimalplaces);
 				} else {
                     format = string.Format("{{0:F{0}}}", decimalplaces);
 				}

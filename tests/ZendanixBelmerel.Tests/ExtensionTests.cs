@@ -46,6 +46,7 @@ namespace ZendanixBelmerel.Tests
             var noon = new DateTimeOffset(new DateTime(2024, 3, 5, 12, 0, 0, DateTimeKind.Local)).ToOffset(TimeSpan.FromHours(-11));
 
             Assert.Equal("€1,234.50", helper.FormatNumber(1234.5, true, 2, "-"));
+            Assert.Equal("1,234.50", helper.FormatNumber(1234.5, true, false, 2, "-"));
             Assert.Equal("1234.5", helper.FormatNumber(1234.5m, false, 1, "-"));
             Assert.Equal("7", helper.FormatNumber(7L, false, false, 0, "-"));
             Assert.Equal("-", helper.FormatNumber("12", false, 0, "-"));

@@ -201,10 +201,10 @@ namespace Zendanix.Belmerel.XFiOSPlatform
                     info.Status |= PowerStatusEnum.MainPower | PowerStatusEnum.Charging;
                     break;
                 case UIDeviceBatteryState.Full:
-                    info.Status |= PowerStatusEnum.MainPower | PowerStatusEnum.Charging | PowerStatusEnum.Discharging;
+                    info.Status |= PowerStatusEnum.MainPower;
                     break;
                 case UIDeviceBatteryState.Unplugged:
-                    info.Status |= PowerStatusEnum.MainPower | PowerStatusEnum.Charging | PowerStatusEnum.Discharging;
+                    info.Status |= PowerStatusEnum.BatteryPower | PowerStatusEnum.Discharging;
                     break;
                 case UIDeviceBatteryState.Unknown:
                 default:

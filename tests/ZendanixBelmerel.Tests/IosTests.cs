@@ -105,6 +105,10 @@ namespace ZendanixBelmerel.Tests
             var info = await app.GetPowerInfoAsync();
             Assert.Equal(56, info.BatteryLevel);
             Assert.Equal(PowerStatusEnum.MainPower | PowerStatusEnum.Charging, info.Status);
+            UIDevice.CurrentDevice.BatteryState = UIDeviceBatteryState.Full;
+            Assert.Equal(PowerStatusEnum.MainPower, (await app.GetPowerInfoAsync()).Status);
+            UIDevice.CurrentDevice.BatteryState = UIDeviceBatteryState.Unplugged;
+            Assert.Equal(PowerStatusEnum.BatteryPower | PowerStatusEnum.Discharging, (await app.GetPowerInfoAsync()).Status);
             UIDevice.CurrentDevice.BatteryState = UIDeviceBatteryState.Unknown;
             Assert.Null((await app.GetPowerInfoAsync()).Status);
         }

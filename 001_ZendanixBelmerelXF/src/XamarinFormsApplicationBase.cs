@@ -315,18 +315,22 @@ namespace Zendanix.Belmerel.XF
         {
             try
             {
-                // Open a stream.
-                IStorageFile file = BelmerelTask.Sync(async () => { return await LocalFolder.CreateFileAsync(DataContextFilename, CollisionOptions.ReplaceExisting); }, null);
-                if (file != null)
+                // The main file first, then the ".bak" copy that LoadData falls back to.
+                foreach (String filename in new[] { DataContextFilename, string.Format("{0}.bak", DataContextFilename) })
                 {
-                    Stream stream = BelmerelTask.Sync(async () => { return await file.OpenForWritingAsync(); }, null);
+                    // Open a stream.
+                    IStorageFile file = BelmerelTask.Sync(async () => { return await LocalFolder.CreateFileAsync(filename, CollisionOptions.ReplaceExisting); }, null);
+                    if (file != null)
+                    {
+                        Stream stream = BelmerelTask.Sync(async () => { return await file.OpenForWritingAsync(); }, null);
 
-                    // Serialize the application data and save it to stream
-                    DataContractSerializer ser = new DataContractSerializer(((Object)DataContext).GetType());
-                    ser.WriteObject(stream, DataContext);
+                        // Serialize the application data and save it to stream
+                        DataContractSerializer ser = new DataContractSerializer(((Object)DataContext).GetType());
+                        ser.WriteObject(stream, DataContext);
 
-                    stream.Flush();
-                    stream.Dispose();
+                        stream.Flush();
+                        stream.Dispose();
+                    }
                 }
             }
             catch (AggregateException ae)

@@ -82,6 +82,12 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal(new[] { "saved" }, ((TestData)restarted.DataContext).Items);
             var firstState = AppStateManager.Current.GetFrameState(newFrame).PageStates[typeof(FirstPage).FullName];
             Assert.Equal("Saved", firstState[typeof(FirstPage).FullName]);
+
+            // A data file cut off while writing is loaded from the copy saved beside it.
+            File.WriteAllText(Path.Combine(restarted.LocalFolder.FullPath, "data.xml"), "<TestData");
+            var afterCrash = TestApp.Start(clean: false);
+            afterCrash.Activated(ApplicationExecutionState.NotRunning);
+            Assert.Equal(new[] { "saved" }, ((TestData)afterCrash.DataContext).Items);
         }
 
         [Fact]

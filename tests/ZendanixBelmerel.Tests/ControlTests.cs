@@ -128,6 +128,12 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal(new Rectangle(165, 0, 155, 77.5), view.Children[1].Bounds);
             Assert.Equal(new Rectangle(0, 165, 155, 77.5), view.Children[4].Bounds);
             Assert.Equal(4 * 77.5 + 3 * 5, view.Measure(320, double.PositiveInfinity).Request.Height);
+
+            // Children 0 wide with no spacing between them share one row.
+            var empty = new WrapGridLayout { Children = { new BoxView { WidthRequest = 0, HeightRequest = 10 }, new BoxView { WidthRequest = 0, HeightRequest = 10 } } };
+            FormsPlatform.Attach(empty);
+            empty.Layout(new Rectangle(0, 0, 320, 100));
+            Assert.Equal(new Rectangle(160, 0, 160, 10), empty.Children[1].Bounds);
         }
 
         [Fact]

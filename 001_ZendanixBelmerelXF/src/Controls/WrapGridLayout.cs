@@ -100,7 +100,8 @@ namespace Zendanix.Belmerel.XF.Controls
         /// <summary>
         /// Returns the column count and the cell width for the given width. Without a finite
         /// width every cell is as wide as the widest child, and automatic columns put all
-        /// children into one row.
+        /// children into one row, as they do when the widest child and the spacing add up to no
+        /// positive width.
         /// </summary>
         private int GetColumns(List<View> visible, double width, out double cellwidth)
         {
@@ -115,7 +116,7 @@ namespace Zendanix.Belmerel.XF.Controls
 
             if (FixedColumnCount != null)
                 columns = Math.Max(1, FixedColumnCount.Value);
-            else if (double.IsInfinity(width))
+            else if (double.IsInfinity(width) || widestchild + ColumnSpacing <= 0)
                 columns = visible.Count;
             else
                 columns = Math.Max(1, (int)Math.Floor((width + ColumnSpacing) / (widestchild + ColumnSpacing)));

@@ -27,6 +27,14 @@ namespace ZendanixBelmerel.Tests
                 Items.RemoveAt(index);
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removed, index));
         }
+
+        public void ResetTo(params string[] items)
+        {
+            Items.Clear();
+            foreach (var item in items)
+                Items.Add(item);
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
     }
 
     public class ItemSelector : DataTemplateSelector
@@ -74,12 +82,17 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal("a,x,b,c,d", Texts(children(view)));
             items.RemoveRange(2, 2);
             Assert.Equal("a,x,d", Texts(children(view)));
+            items.Move(2, 0);
+            items[0] = "b";
+            Assert.Equal("b,a,x", Texts(children(view)));
 
             // The selector wins over ItemTemplate and picks per item.
             view.SetValue(selector, new ItemSelector { Select = item => (string)item == "x" ? Bound<Button>(Button.TextProperty) : LabelTemplate });
-            Assert.Equal("a,[x],d", Texts(children(view)));
+            Assert.Equal("b,a,[x]", Texts(children(view)));
             items.Add("x");
-            Assert.Equal("a,[x],d,[x]", Texts(children(view)));
+            Assert.Equal("b,a,[x],[x]", Texts(children(view)));
+            items.ResetTo("r", "x");
+            Assert.Equal("r,[x]", Texts(children(view)));
 
             items.Clear();
             Assert.Empty(children(view));
@@ -88,6 +101,8 @@ namespace ZendanixBelmerel.Tests
             view.SetValue(source, new[] { "n" });
             items.Add("old");
             Assert.Equal("n", Texts(children(view)));
+            view.SetValue(source, null);
+            Assert.Empty(children(view));
         }
 
         [Fact]
@@ -176,6 +191,13 @@ namespace ZendanixBelmerel.Tests
 
             picker.Date = new DateTime(2020, 5, 17);
             Assert.Equal(new DateTimeOffset(new DateTime(2020, 5, 17)), entry.Date);
+
+            // A date set in code keeps its time and offset; the picker shows its local day.
+            var set = new DateTimeOffset(2021, 3, 4, 15, 30, 0, TimeSpan.FromHours(5));
+            entry.Date = set;
+            Assert.Equal(set.LocalDateTime.Date, picker.Date);
+            Assert.Equal(set.Offset, entry.Date.Value.Offset);
+            Assert.Equal(set, entry.Date);
 
             entry.AllowNullValue = true;
             Assert.True(clear.IsVisible);

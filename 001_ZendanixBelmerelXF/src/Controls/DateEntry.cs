@@ -226,9 +226,13 @@ namespace Zendanix.Belmerel.XF.Controls
         /// </summary>
         void _dateBrowser_DateSelected(object sender, DateChangedEventArgs e)
         {
-            // Wraps the picker's date with the local offset; this re-enters DateChanged, which
-            // writes the same date back to the picker.
-            this.Date = new DateTimeOffset(_dateBrowser.Date);
+            // A Date set in code reaches the picker as its local day and stays as it is; a newly
+            // picked day is wrapped with the local offset, which re-enters DateChanged and writes
+            // the same date back to the picker.
+            if (this.Date == null || this.Date.Value.LocalDateTime.Date != _dateBrowser.Date)
+            {
+                this.Date = new DateTimeOffset(_dateBrowser.Date);
+            }
             this.InvalidateLayout();
             this.EnableDisable();
         }

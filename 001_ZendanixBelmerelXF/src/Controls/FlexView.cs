@@ -54,15 +54,13 @@ namespace Zendanix.Belmerel.XF.Controls {
                 }
             }
 
+            // Children are rebuilt from the new source; setting null leaves none.
+            this.Children.Clear();
             if (newValue != null) {
                 var userCollection = newValue as INotifyCollectionChanged;
                 if (userCollection != null) {
                     userCollection.CollectionChanged += ItemsSource_CollectionChanged;
                 }
-
-                // Children are cleared only when a new source is set; setting null leaves the old
-                // children in place.
-                this.Children.Clear();
 
                 foreach (var item in newValue) {
                     var child = CreateChildForItem(item);
@@ -167,10 +165,12 @@ namespace Zendanix.Belmerel.XF.Controls {
             int index;
             switch (args.Action) {
 
-                // Reset removes everything and does not rebuild, so a collection reset followed by
-                // no Add events leaves the view empty.
+                // Reset removes everything and rebuilds from the items still in the source.
                 case NotifyCollectionChangedAction.Reset:
                     this.Children.Clear();
+                    foreach (var item in ItemsSource) {
+                        this.Children.Add(CreateChildForItem(item));
+                    }
                     break;
 
                 case NotifyCollectionChangedAction.Add:
@@ -194,13 +194,16 @@ namespace Zendanix.Belmerel.XF.Controls {
                     }
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                // Replace and Move change no children; a debugger break is raised only when one is
-                // attached.
+                // Replace and Move take out the old items' children and insert the new items' at
+                // NewStartingIndex.
                 case NotifyCollectionChangedAction.Move:
-                    if (System.Diagnostics.Debugger.IsAttached) {
-                        System.Diagnostics.Debugger.Break();
+                    foreach (var oldItem in args.OldItems) {
+                        this.Children.RemoveAt(args.OldStartingIndex);
                     }
-
+                    index = args.NewStartingIndex;
+                    foreach (var newItem in args.NewItems) {
+                        this.Children.Insert(index++, CreateChildForItem(newItem));
+                    }
                     break;
             }
         }

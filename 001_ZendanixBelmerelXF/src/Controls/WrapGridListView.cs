@@ -82,15 +82,14 @@ namespace Zendanix.Belmerel.XF.Controls
                     (oldValue as INotifyCollectionChanged).CollectionChanged -= ItemsSource_CollectionChanged;
             }
 
-            // When the new source is null, the existing children stay as they are.
+            // Rebuilds from scratch; a DataTemplate that makes a view per item runs for every
+            // element here, and a null source leaves no children.
+            _wrapgridlayout.Children.Clear();
             if (newValue != null)
             {
                 if (newValue is INotifyCollectionChanged)
                     (newValue as INotifyCollectionChanged).CollectionChanged += ItemsSource_CollectionChanged;
 
-                // Rebuilds from scratch; a DataTemplate that makes a view per item runs for every
-                // element here.
-                _wrapgridlayout.Children.Clear();
                 foreach (var dataitem in newValue)
                 {
                     View newchild = CreateChildForItem(dataitem);
@@ -254,8 +253,10 @@ namespace Zendanix.Belmerel.XF.Controls
             {
                 case NotifyCollectionChangedAction.Reset:
 
-                    // Reset only clears; the items still in the source are not recreated.
+                    // Reset clears and recreates the items still in the source.
                     _wrapgridlayout.Children.Clear();
+                    foreach (var dataitem in ItemsSource)
+                        _wrapgridlayout.Children.Add(CreateChildForItem(dataitem));
                     break;
 
                 // Children are inserted at NewStartingIndex so they stay aligned with the source.
@@ -282,10 +283,13 @@ namespace Zendanix.Belmerel.XF.Controls
                     break;
                 case NotifyCollectionChangedAction.Replace:
                 case NotifyCollectionChangedAction.Move:
-                    // Replace and Move do not change the children; an attached debugger breaks
-                    // here instead.
-                    if (System.Diagnostics.Debugger.IsAttached)
-                        System.Diagnostics.Debugger.Break();
+                    // Replace and Move take out the old items' children and insert the new items'
+                    // at NewStartingIndex.
+                    foreach (object item in args.OldItems)
+                        _wrapgridlayout.Children.RemoveAt(args.OldStartingIndex);
+                    index = args.NewStartingIndex;
+                    foreach (object newitem in args.NewItems)
+                        _wrapgridlayout.Children.Insert(index++, CreateChildForItem(newitem));
                     break;
             }
         }

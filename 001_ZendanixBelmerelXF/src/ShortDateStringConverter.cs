@@ -49,10 +49,9 @@ namespace Zendanix.Belmerel.XF
             }
             else if (value is DateTimeOffset)
             {
-                // A plain DateTimeOffset is formatted with its own offset and is not moved to
-                // local time, unlike the nullable branch below. So the same instant can show a
-                // different day.
-                return string.Format("{0:d}", value);
+                // A boxed DateTimeOffset? arrives here too; it is moved to local time, so the day
+                // shown is the device's.
+                return string.Format("{0:d}", ((DateTimeOffset)value).ToLocalTime());
             }
             else if (value is DateTimeOffset?)
             {

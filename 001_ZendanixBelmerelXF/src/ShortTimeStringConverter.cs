@@ -49,9 +49,9 @@ namespace Zendanix.Belmerel.XF
             }
             else if (value is DateTimeOffset)
             {
-                // The offset is kept here, while the nullable branch converts to local time first,
-                // so the two can show different hours.
-                return string.Format("{0:t}", value);
+                // A boxed DateTimeOffset? arrives here too; it is moved to local time, so the hour
+                // shown is the device's.
+                return string.Format("{0:t}", ((DateTimeOffset)value).ToLocalTime());
             }
             else if (value is DateTimeOffset?)
             {

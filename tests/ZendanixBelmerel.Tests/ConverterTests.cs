@@ -161,7 +161,7 @@ namespace ZendanixBelmerel.Tests
             using var culture = new CultureScope(CultureInfo.InvariantCulture);
             var date = new DateTime(2024, 3, 5, 14, 30, 0);
             // The same instant as date, written with an offset that is not the local one.
-            var elsewhere = new DateTimeOffset(DateTime.SpecifyKind(date, DateTimeKind.Local)).ToOffset(TimeSpan.FromHours(-11));
+            var elsewhere = new DateTimeOffset(DateTime.SpecifyKind(date, DateTimeKind.Local)).ToOffset(TimeSpan.FromHours(14));
             var withOffset = new DateTimeOffset(2024, 3, 5, 23, 45, 0, TimeSpan.FromHours(2));
 
             var dateTime = new DateTimeStringConverter();
@@ -173,12 +173,12 @@ namespace ZendanixBelmerel.Tests
 
             var shortDate = new ShortDateStringConverter();
             Assert.Equal("03/05/2024", To(shortDate, date));
-            Assert.Equal("03/05/2024", To(shortDate, withOffset));
+            Assert.Equal("03/05/2024", To(shortDate, elsewhere));
             Assert.Equal("-", To(shortDate, "x", "-"));
 
             var shortTime = new ShortTimeStringConverter();
             Assert.Equal("14:30", To(shortTime, date));
-            Assert.Equal("23:45", To(shortTime, withOffset));
+            Assert.Equal("14:30", To(shortTime, (DateTimeOffset?)elsewhere));
             Assert.Equal("-", To(shortTime, null, "-"));
 
             var spanShort = new TimeSpanToShortStringConverter();

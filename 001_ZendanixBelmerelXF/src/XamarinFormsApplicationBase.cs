@@ -259,12 +259,13 @@ namespace Zendanix.Belmerel.XF
                     IStorageFile file = BelmerelTask.Sync(async () => { return await LocalFolder.GetFileAsync(filename); }, null);
                     if (file != null)
                     {
-                        Stream stream = BelmerelTask.Sync(async () => { return await file.OpenForReadingAsync(); }, null);
-                        // Deserializes as the runtime type of the current DataContext, so a
-                        // context must already be set before loading.
-                        dataContext = (IApplicationDataContext)new DataContractSerializer(((Object)DataContext).GetType()).ReadObject(stream);
-                        stream.Dispose();
-                        return dataContext;
+                        using (Stream stream = BelmerelTask.Sync(async () => { return await file.OpenForReadingAsync(); }, null))
+                        {
+                            // Deserializes as the runtime type of the current DataContext, so a
+                            // context must already be set before loading.
+                            dataContext = (IApplicationDataContext)new DataContractSerializer(((Object)DataContext).GetType()).ReadObject(stream);
+                            return dataContext;
+                        }
                     }
                 }
             }
@@ -322,19 +323,23 @@ namespace Zendanix.Belmerel.XF
                     IStorageFile file = BelmerelTask.Sync(async () => { return await LocalFolder.CreateFileAsync(filename, CollisionOptions.ReplaceExisting); }, null);
                     if (file != null)
                     {
-                        Stream stream = BelmerelTask.Sync(async () => { return await file.OpenForWritingAsync(); }, null);
+                        using (Stream stream = BelmerelTask.Sync(async () => { return await file.OpenForWritingAsync(); }, null))
+                        {
+                            // Serialize the application data and save it to stream
+                            DataContractSerializer ser = new DataContractSerializer(((Object)DataContext).GetType());
+                            ser.WriteObject(stream, DataContext);
 
-                        // Serialize the application data and save it to stream
-                        DataContractSerializer ser = new DataContractSerializer(((Object)DataContext).GetType());
-                        ser.WriteObject(stream, DataContext);
-
-                        stream.Flush();
-                        stream.Dispose();
+                            stream.Flush();
+                        }
                     }
+                    else
+                        return false;
                 }
             }
             catch (AggregateException ae)
-            { }
+            {
+                return false;
+            }
 
             return true;
         }
@@ -379,7 +384,8 @@ namespace Zendanix.Belmerel.XF
 
         /// <summary>
         /// The base lookup wins. Resources are consulted only when it finds nothing. If the
-        /// resource lookup throws, the name itself is returned and reported as not found.
+        /// resource lookup throws, the name itself is returned and reported as not found; no or
+        /// empty text is reported as not found too.
         /// </summary>
         protected override bool OnGetStringTranslation(String stringName, out String translatedText)
         {
@@ -408,20 +414,20 @@ namespace Zendanix.Belmerel.XF
                     IStorageFile file = BelmerelTask.Sync(async () => { return await LocalFolder.CreateFileAsync("missingtranslations.log", CollisionOptions.OpenIfExists); }, null);
                     if (file != null)
                     {
-                        Stream stream = BelmerelTask.Sync<Stream>(async () => { return await file.OpenForWritingAsync(); }, null);
+                        using (Stream stream = BelmerelTask.Sync<Stream>(async () => { return await file.OpenForWritingAsync(); }, null))
+                        {
+                            // Append data
+                            stream.Seek(0, SeekOrigin.End);
+                            Byte[] buf = Encoding.UTF8.GetBytes(String.Format("String name: {0}\r\n", stringName));
+                            stream.Write(buf, 0, buf.Length);
 
-                        // Append data
-                        stream.Seek(0, SeekOrigin.End);
-                        Byte[] buf = Encoding.UTF8.GetBytes(String.Format("String name: {0}\r\n", stringName));
-                        stream.Write(buf, 0, buf.Length);
-
-                        stream.Flush();
-                        stream.Dispose();
+                            stream.Flush();
+                        }
                     }
                 }
             }
 
-            return true;
+            return !String.IsNullOrEmpty(translatedText);
         }
 
         /// <summary>
@@ -441,18 +447,18 @@ namespace Zendanix.Belmerel.XF
                         IStorageFile file = BelmerelTask.Sync(async () => { return await LocalFolder.CreateFileAsync(errorlogfilename, CollisionOptions.OpenIfExists); }, null);
                         if (file != null)
                         {
-                            Stream stream = BelmerelTask.Sync(async () => await file.OpenForWritingAsync(), null);
+                            using (Stream stream = BelmerelTask.Sync(async () => await file.OpenForWritingAsync(), null))
+                            {
+                                // Append data
+                                stream.Seek(0, SeekOrigin.End);
+                                Byte[] buf = Encoding.UTF8.GetBytes(logMessage + Environment.NewLine);
+                                stream.Write(buf, 0, buf.Length);
 
-                            // Append data
-                            stream.Seek(0, SeekOrigin.End);
-                            Byte[] buf = Encoding.UTF8.GetBytes(logMessage + Environment.NewLine);
-                            stream.Write(buf, 0, buf.Length);
-
-                            stream.Flush();
-                            stream.Dispose();
+                                stream.Flush();
+                            }
                         }
                     }
-                    catch (AggregateException ae)
+                    catch (Exception ae)
                     { }
                 }
             });

@@ -24,6 +24,18 @@ namespace ZendanixBelmerel.Tests
     {
     }
 
+    /// <summary>An app whose own table answers what the resources don't.</summary>
+    public class FallbackApp : TestApp
+    {
+        protected override bool OnGetStringTranslation(string stringName, out string translatedText)
+        {
+            if (base.OnGetStringTranslation(stringName, out translatedText))
+                return true;
+            translatedText = "(" + stringName + ")";
+            return true;
+        }
+    }
+
     public class AppTests
     {
         internal static async Task<string> WaitForText(Func<Task<Stream>> open, string expected)
@@ -132,6 +144,10 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal("fallback", new TranslateExtension { ID = "Unknown", DefaultResult = "fallback" }.ProvideValue(null));
             var log = await app.LocalFolder.GetFileAsync("missingtranslations.log");
             await WaitForText(() => log.OpenForReadingAsync(), "String name: Unknown");
+
+            var fallback = TestApp.Start<FallbackApp>();
+            Assert.Equal("Hello", fallback.GetStringTranslation("Greeting", "default"));
+            Assert.Equal("(Unknown)", fallback.GetStringTranslation("Unknown", "default"));
         }
 
         [Fact]

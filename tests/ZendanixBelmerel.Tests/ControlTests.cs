@@ -44,6 +44,11 @@ namespace ZendanixBelmerel.Tests
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container) => Select(item);
     }
 
+    public class Choice
+    {
+        public object Item { get; set; }
+    }
+
     public class ControlTests
     {
         static DataTemplate Bound<T>(BindableProperty text) where T : View, new()
@@ -166,6 +171,15 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal(2, picker.SelectedIndex);
             picker.SelectedIndex = -1;
             Assert.Null(picker.SelectedItem);
+
+            // Bound before its items, as markup may order it; the binding is two-way by default.
+            var choice = new Choice { Item = items[2] };
+            var bound = new Zendanix.Belmerel.XF.Controls.Picker { BindingContext = choice };
+            bound.SetBinding(Zendanix.Belmerel.XF.Controls.Picker.SelectedItemProperty, nameof(Choice.Item));
+            bound.ItemsSource = items;
+            Assert.Equal(2, bound.SelectedIndex);
+            bound.SelectedIndex = 0;
+            Assert.Same(items[0], choice.Item);
         }
 
         [Fact]

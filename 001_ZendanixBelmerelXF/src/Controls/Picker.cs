@@ -40,7 +40,7 @@ namespace Zendanix.Belmerel.XF.Controls
         /// The selected item property.
         /// </summary>
         public static BindableProperty SelectedItemProperty =
-            BindableProperty.Create<Picker, Object>(o => o.SelectedItem, null, propertyChanged: OnSelectedItemChanged);
+            BindableProperty.Create<Picker, Object>(o => o.SelectedItem, null, BindingMode.TwoWay, propertyChanged: OnSelectedItemChanged);
 
         /// <summary>
         /// Gets or sets the selected item.
@@ -64,6 +64,8 @@ namespace Zendanix.Belmerel.XF.Controls
                 {
                     p.Items.Add(item.ToString());
                 }
+                // A SelectedItem set before the source is shown now.
+                OnSelectedItemChanged(p, null, p.SelectedItem);
             }
         }
 
@@ -86,11 +88,10 @@ namespace Zendanix.Belmerel.XF.Controls
         {
             Picker p = bindable as Picker;
 
-                // A null selection leaves the picker index unchanged; a value not in the source
-                // gives IndexOf -1, which clears the selection.
-                if (newvalue != null)
+                // A null selection or a value not in the source gives IndexOf -1, which clears the
+                // selection; without a source the item is shown once the source is set.
+                if (p.ItemsSource != null)
                 {
-                    // Throws if ItemsSource is null while a non-null item is set.
                     p.SelectedIndex = new List<object>(p.ItemsSource.Cast<object>()).IndexOf(newvalue);
                 }
          }

@@ -56,16 +56,30 @@ namespace Zendanix.Belmerel.XF
                 INavigatable bubupage = e.Page as INavigatable;
                 bubupage.NavigationService = this;
                 NavigationEventArgs args = new NavigationEventArgs(NavigationMode.New, _childparams);
+                // The parameter goes to this page only, not to a later direct push.
+                _childparams = null;
                 // This call is not awaited, so the push event returns before the new page finishes
-                // loading.
-                bubupage.NavigatedToAsync(args);
+                // loading; a failed load is logged.
+                bubupage.NavigatedToAsync(args).ContinueWith(t => XamarinFormsApplicationBase.Current.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             _prevPage = e.Page;
         }
 
-        void NavigationFrame_PoppedToRoot(object sender, Xamarin.Forms.NavigationEventArgs e)
+        async void NavigationFrame_PoppedToRoot(object sender, Xamarin.Forms.NavigationEventArgs e)
         {
             _canGoBack = false;
+            // The page left is told, as on a pop, and the root is returned to.
+            if (_prevPage is INavigatable)
+            {
+                INavigatable bubupage = _prevPage as INavigatable;
+                await bubupage.NavigatingFromAsync(new NavigatingCancelEventArgs());//dummy not actually used
+                await bubupage.NavigatedFromAsync(new NavigationEventArgs(NavigationMode.Back, null));
+            }
+            if (CurrentPage is INavigatable)
+            {
+                (CurrentPage as INavigatable).NavigatedToAsync(new NavigationEventArgs(NavigationMode.Back, null)).ContinueWith(t => XamarinFormsApplicationBase.Current.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+            }
+            _prevPage = CurrentPage;
         }
 
         async void NavigationFrame_Popped(object sender, Xamarin.Forms.NavigationEventArgs e)
@@ -80,7 +94,7 @@ namespace Zendanix.Belmerel.XF
             }
             if (CurrentPage is INavigatable)
             {
-                (CurrentPage as INavigatable).NavigatedToAsync(new NavigationEventArgs(NavigationMode.Back, null));
+                (CurrentPage as INavigatable).NavigatedToAsync(new NavigationEventArgs(NavigationMode.Back, null)).ContinueWith(t => XamarinFormsApplicationBase.Current.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             _prevPage = CurrentPage;
         }

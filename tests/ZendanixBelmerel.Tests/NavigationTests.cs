@@ -127,6 +127,17 @@ namespace ZendanixBelmerel.Tests
             await first.VL.Raise(new NavigateBackRequestArgs());
             Assert.Empty(first.VL.Calls);
             Assert.Same(first, frame.CurrentPage);
+
+            // Popping to the root tells the page left and refreshes the root, which a later push leaves.
+            await frame.NavigateAsync(typeof(SecondPage), "a=1");
+            await frame.NavigateAsync(typeof(SecondPage), "a=2");
+            var top = ((SecondPage)frame.CurrentPage).VL;
+            first.VL.Calls.Clear();
+            await frame.PopToRootAsync();
+            Assert.Equal(new[] { "Leaving", "From" }, top.Calls.Skip(1));
+            Assert.Equal(new[] { "Refresh" }, first.VL.Calls);
+            await frame.NavigateAsync(typeof(SecondPage));
+            Assert.Equal(new[] { "Refresh", "Leaving", "From" }, first.VL.Calls);
         }
 
         [Fact]

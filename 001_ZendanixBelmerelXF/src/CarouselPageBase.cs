@@ -107,7 +107,7 @@ namespace Zendanix.Belmerel.XF
             {
                 foreach (var child in Children.ToList())
                 {
-                    (child as INavigatable)?.NavigatedFromAsync(new NavigationEventArgs(NavigationMode.Back, null));
+                    await ((child as INavigatable)?.NavigatedFromAsync(new NavigationEventArgs(NavigationMode.Back, null)) ?? Task.CompletedTask);
                     Children.Remove(child);
                 }
             }

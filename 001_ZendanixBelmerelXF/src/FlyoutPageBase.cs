@@ -412,7 +412,7 @@ namespace Zendanix.Belmerel.XF
                         // new frame is assigned.
                         if (targetpage is INavigatable)
                         {
-                            ((INavigatable)targetpage).NavigatedToAsync(new NavigationEventArgs(NavigationMode.New, param.ToString()));
+                            await ((INavigatable)targetpage).NavigatedToAsync(new NavigationEventArgs(NavigationMode.New, param.ToString()));
                         }
 
                         if (BarTextColor.HasValue)

@@ -431,7 +431,7 @@ namespace Zendanix.Belmerel.XF
                         var frame = new NavigationFrame(Logic.VLName + "_DetailFrame", targetpage);
                         if (targetpage is INavigatable)
                         {
-                            ((INavigatable)targetpage).NavigatedToAsync(new NavigationEventArgs(NavigationMode.New, param.ToString()));
+                            await ((INavigatable)targetpage).NavigatedToAsync(new NavigationEventArgs(NavigationMode.New, param.ToString()));
                         }
                         if (BarTextColor != null)
                         {

@@ -531,6 +531,7 @@ namespace Zendanix.Belmerel.XFDroidPlatform
                 contact.NamePrefix = GetCursorString(structuredCursor, StructuredName.Prefix);
                 contact.NameSuffix = GetCursorString(structuredCursor, StructuredName.Suffix);
             }
+            structuredCursor.Close();
 
             var nicknameCursor = ctx.ApplicationContext.ContentResolver.Query(
                                 ContactsContract.Data.ContentUri,
@@ -542,6 +543,7 @@ namespace Zendanix.Belmerel.XFDroidPlatform
             {
                 contact.NickName = GetCursorString(nicknameCursor, Nickname.Name);
             }
+            nicknameCursor.Close();
         }
 
         /// <summary>

@@ -34,6 +34,9 @@ namespace Android.Stub
         /// <summary>The content providers' rows (column to value) per content URI.</summary>
         public static Dictionary<string, List<Dictionary<string, string>>> Providers { get; set; } = new Dictionary<string, List<Dictionary<string, string>>>();
 
+        /// <summary>The content URI of each cursor a query handed out and nobody closed yet.</summary>
+        public static List<string> OpenCursors { get; set; } = new List<string>();
+
         /// <summary>The bytes behind content URIs, e.g. contact photos.</summary>
         public static Dictionary<string, byte[]> Content { get; set; } = new Dictionary<string, byte[]>();
 

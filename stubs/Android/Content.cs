@@ -174,7 +174,7 @@ namespace Android.Content
                     : rows.OrderBy(x => Value(x, order[0]), StringComparer.Ordinal);
             }
             string[] columns = projection ?? table.SelectMany(x => x.Keys).Distinct().ToArray();
-            return new RowCursor(columns, rows.Select(r => columns.Select(c => Value(r, c)).ToArray()).ToList());
+            return new RowCursor(uri.ToString(), columns, rows.Select(r => columns.Select(c => Value(r, c)).ToArray()).ToList());
         }
 
         public Stream OpenInputStream(Uri uri)
@@ -257,12 +257,15 @@ namespace Android.Database
     {
         private readonly string[] _columns;
         private readonly List<string[]> _rows;
+        private readonly string _uri;
         private int _position = -1;
 
-        public RowCursor(string[] columns, List<string[]> rows)
+        public RowCursor(string uri, string[] columns, List<string[]> rows)
         {
             _columns = columns;
             _rows = rows;
+            _uri = uri;
+            AndroidDevice.OpenCursors.Add(uri);
         }
 
         public int Count => _rows.Count;
@@ -285,6 +288,7 @@ namespace Android.Database
 
         public void Close()
         {
+            AndroidDevice.OpenCursors.Remove(_uri);
         }
     }
 }

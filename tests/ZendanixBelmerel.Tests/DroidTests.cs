@@ -248,6 +248,18 @@ namespace ZendanixBelmerel.Tests
         }
 
         [Fact]
+        public async Task EachContactsNameAndNicknameCursorsAreClosed()
+        {
+            var app = TestApp.Start<TestApp>();
+            AndroidDevice.Providers.Clear();
+            Table(ContactsContract.Contacts.ContentUri, Row(ContactsContract.Contacts.InterfaceConsts.Id, "1", ContactsContract.Contacts.InterfaceConsts.DisplayName, "Zoe Adler"));
+            AndroidDevice.OpenCursors.Clear();
+
+            Assert.Single(await app.GetContacts());
+            Assert.DoesNotContain(Data.ContentUri.ToString(), AndroidDevice.OpenCursors);
+        }
+
+        [Fact]
         public async Task MessageBoxesAndTheBrowserOpenThroughFormsAndEssentials()
         {
             TestApp.Start<TestApp>();

@@ -471,6 +471,7 @@ namespace Zendanix.Belmerel.XFDroidPlatform
                     }
                 }
             }
+            cursor.Close();
             return contacts;
         }
 

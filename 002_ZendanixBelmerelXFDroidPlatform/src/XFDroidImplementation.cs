@@ -398,7 +398,7 @@ namespace Zendanix.Belmerel.XFDroidPlatform
                     gl.FormattedAddress = item.GetAddressLine(0);
                     // The street is taken as the text before the first comma of the first address
                     // line, e.g. "Main St 5, 1234 Town" gives "Main St 5".
-                    gl.Street = item.GetAddressLine(0).Split(',')[0].Trim();
+                    gl.Street = item.GetAddressLine(0)?.Split(',')[0].Trim();
                     gl.City = item.Locality;
                     gl.Locality = item.SubLocality;
                     gl.PostalCode = item.PostalCode;

@@ -33,7 +33,8 @@ namespace Zendanix.Belmerel.Shared
         LandscapeFlip,
         LandscapeFlipped,
         LandscapeLeft,
-        LandscapeRight
+        LandscapeRight,
+        Unknown
     }
 
     [Flags]

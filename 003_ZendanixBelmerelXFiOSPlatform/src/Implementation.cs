@@ -116,7 +116,7 @@ namespace Zendanix.Belmerel.XFiOSPlatform
             var orient = UIApplication.SharedApplication.StatusBarOrientation;
             // The status-bar landscape values are mapped to the opposite enum names, so
             // LandscapeLeft is reported as LandscapeRight and the reverse. The Unknown orientation
-            // sets no result, so the returned task never completes.
+            // is reported as Unknown.
             switch (orient)
             {
                 case UIInterfaceOrientation.LandscapeLeft:
@@ -130,6 +130,9 @@ namespace Zendanix.Belmerel.XFiOSPlatform
                     break;
                 case UIInterfaceOrientation.PortraitUpsideDown:
                     result.SetResult(ScreenOrientationEnum.PortraitDown);
+                    break;
+                default:
+                    result.SetResult(ScreenOrientationEnum.Unknown);
                     break;
             }
 

@@ -25,7 +25,8 @@ namespace UIKit
         Portrait,
         PortraitUpsideDown,
         LandscapeLeft,
-        LandscapeRight
+        LandscapeRight,
+        Unknown
     }
 
     public class UIDevice : NSObject

@@ -95,6 +95,14 @@ namespace ZendanixBelmerel.Tests
         }
 
         [Fact]
+        public async Task AnUnknownStatusBarOrientationIsReportedAsUnknown()
+        {
+            var app = StartOnIos();
+            UIApplication.SharedApplication.StatusBarOrientation = UIInterfaceOrientation.Unknown;
+            Assert.Equal(ScreenOrientationEnum.Unknown, await app.GetCurrentScreenOrientation().WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
         public async Task PowerInfoTurnsMonitoringOnAndGivesPercentAndFlags()
         {
             var app = StartOnIos();

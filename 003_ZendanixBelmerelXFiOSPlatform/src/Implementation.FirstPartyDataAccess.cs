@@ -48,8 +48,8 @@ namespace Zendanix.Belmerel.XFiOSPlatform
             using (var store = new CNContactStore())
             {
                 NSError eStore;
-                // The fetch error is not inspected. If access is denied or the fetch fails, an
-                // empty or partial list is returned.
+                // If access is denied or the fetch fails, null is returned rather than an empty or
+                // partial list.
                 store.EnumerateContacts(fetchRequest, out eStore, (CNContact c, ref bool stop) => {
                     var contact = new Contact()
                     {
@@ -101,6 +101,8 @@ namespace Zendanix.Belmerel.XFiOSPlatform
                     }
                     result.Add(contact);
                 });
+                if (eStore != null)
+                    return null;
             }
 
             return result;

@@ -353,10 +353,10 @@ namespace Zendanix.Belmerel.XFiOSPlatform
                     Region = r.AdministrativeArea,
                     District = r.SubAdministrativeArea,
                     FormattedAddress = r.ToString().Split('@')[0].Trim(),
-                    Street = r.PostalAddress.Street,
-                    City = r.PostalAddress.City,
+                    Street = r.PostalAddress?.Street,
+                    City = r.PostalAddress?.City,
                     Locality = r.Locality,
-                    PostalCode = r.PostalAddress.PostalCode
+                    PostalCode = r.PostalAddress?.PostalCode
                 });
             }
             return result;

@@ -94,6 +94,7 @@ namespace Zendanix.Belmerel.XFUWPPlatform
                     break;
                 case Windows.Graphics.Display.DisplayOrientations.None:
                 default:
+                    v.SetResult(ScreenOrientationEnum.Unknown);
                     break;
             }
 

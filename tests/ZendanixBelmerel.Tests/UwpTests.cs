@@ -97,6 +97,14 @@ namespace ZendanixBelmerel.Tests
         }
 
         [Fact]
+        public async Task ADisplayWithoutOrientationIsReportedAsUnknown()
+        {
+            var app = UwpApp.Start();
+            DisplayInformation.CurrentView = new DisplayInformation { CurrentOrientation = DisplayOrientations.None };
+            Assert.Equal(ScreenOrientationEnum.Unknown, await app.GetCurrentScreenOrientation().WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
         public async Task PowerInfoTakesTheLevelFromTheCapacitiesAndTheFlagsFromTheStatus()
         {
             var app = UwpApp.Start();

@@ -198,7 +198,8 @@ namespace Zendanix.Belmerel.XFUWPPlatform
                 v.BatteryLevel = null;
             }
             // Status is a flags value. Each known battery state sets its state flag together with
-            // BatteryAvailable, and any other value leaves Status null.
+            // BatteryAvailable, a device without a battery runs on main power, and any other value
+            // leaves Status null.
             switch (battery.Status)
             {
                 case Windows.System.Power.BatteryStatus.Charging:
@@ -211,7 +212,7 @@ namespace Zendanix.Belmerel.XFUWPPlatform
                     v.Status |= PowerStatusEnum.Idle | PowerStatusEnum.BatteryAvailable;
                     break;
                 case Windows.System.Power.BatteryStatus.NotPresent:
-                    v.Status |= PowerStatusEnum.Idle | PowerStatusEnum.BatteryAvailable;
+                    v.Status |= PowerStatusEnum.MainPower;
                     break;
                 default:
                     v.Status = null;

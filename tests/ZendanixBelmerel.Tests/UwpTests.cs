@@ -120,6 +120,14 @@ namespace ZendanixBelmerel.Tests
         }
 
         [Fact]
+        public async Task ADeviceWithoutABatteryRunsOnMainPower()
+        {
+            var app = UwpApp.Start();
+            Battery.AggregateBattery.Report = new BatteryReport { Status = BatteryStatus.NotPresent };
+            Assert.Equal(PowerStatusEnum.MainPower, (await app.GetPowerInfoAsync()).Status);
+        }
+
+        [Fact]
         public async Task LocalAndTemporaryFilesLiveInTheApplicationDataFolders()
         {
             var app = UwpApp.Start();

@@ -116,7 +116,7 @@ namespace Zendanix.Belmerel.XFiOSPlatform
             var orient = UIApplication.SharedApplication.StatusBarOrientation;
             // The status-bar landscape values are mapped to the opposite enum names, so
             // LandscapeLeft is reported as LandscapeRight and the reverse. The Unknown orientation
-            // sets no result, so the returned task never completes.
+            // is reported as Unknown.
             switch (orient)
             {
                 case UIInterfaceOrientation.LandscapeLeft:
@@ -130,6 +130,9 @@ namespace Zendanix.Belmerel.XFiOSPlatform
                     break;
                 case UIInterfaceOrientation.PortraitUpsideDown:
                     result.SetResult(ScreenOrientationEnum.PortraitDown);
+                    break;
+                default:
+                    result.SetResult(ScreenOrientationEnum.Unknown);
                     break;
             }
 
@@ -350,10 +353,10 @@ namespace Zendanix.Belmerel.XFiOSPlatform
                     Region = r.AdministrativeArea,
                     District = r.SubAdministrativeArea,
                     FormattedAddress = r.ToString().Split('@')[0].Trim(),
-                    Street = r.PostalAddress.Street,
-                    City = r.PostalAddress.City,
+                    Street = r.PostalAddress?.Street,
+                    City = r.PostalAddress?.City,
                     Locality = r.Locality,
-                    PostalCode = r.PostalAddress.PostalCode
+                    PostalCode = r.PostalAddress?.PostalCode
                 });
             }
             return result;

@@ -97,6 +97,14 @@ namespace ZendanixBelmerel.Tests
         }
 
         [Fact]
+        public async Task ADisplayWithoutOrientationIsReportedAsUnknown()
+        {
+            var app = UwpApp.Start();
+            DisplayInformation.CurrentView = new DisplayInformation { CurrentOrientation = DisplayOrientations.None };
+            Assert.Equal(ScreenOrientationEnum.Unknown, await app.GetCurrentScreenOrientation().WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
         public async Task PowerInfoTakesTheLevelFromTheCapacitiesAndTheFlagsFromTheStatus()
         {
             var app = UwpApp.Start();
@@ -109,6 +117,14 @@ namespace ZendanixBelmerel.Tests
             power = await app.GetPowerInfoAsync();
             Assert.Null(power.BatteryLevel);
             Assert.Equal(PowerStatusEnum.Discharging | PowerStatusEnum.BatteryAvailable, power.Status);
+        }
+
+        [Fact]
+        public async Task ADeviceWithoutABatteryRunsOnMainPower()
+        {
+            var app = UwpApp.Start();
+            Battery.AggregateBattery.Report = new BatteryReport { Status = BatteryStatus.NotPresent };
+            Assert.Equal(PowerStatusEnum.MainPower, (await app.GetPowerInfoAsync()).Status);
         }
 
         [Fact]

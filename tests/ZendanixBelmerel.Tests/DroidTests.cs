@@ -230,8 +230,11 @@ namespace ZendanixBelmerel.Tests
             Table(StructuredPostal.ContentUri, Row(cid, "2", StructuredPostal.Street, "Hauptstr. 5", StructuredPostal.City, "Berlin", StructuredPostal.Country, "Germany",
                 StructuredPostal.Postcode, "10115", StructuredPostal.Pobox, "PF 12", StructuredPostal.Type, "1"));
             AndroidDevice.Content[photo] = new byte[] { 1, 2, 3 };
+            AndroidDevice.OpenCursors.Clear();
 
             var contacts = await app.GetContacts();
+            // Each contact's name and nickname cursors are closed.
+            Assert.DoesNotContain(Data.ContentUri.ToString(), AndroidDevice.OpenCursors);
 
             Assert.Equal(new[] { "Bert Brandt", "Zoe Adler" }, contacts.Select(x => x.DisplayName));
             var (bert, zoe) = (contacts[0], contacts[1]);
@@ -245,18 +248,6 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal(new[] { "Hauptstr. 5", "Berlin", "Germany", "10115", "PF 12", "Home" },
                 new[] { address.StreetAddress, address.City, address.Country, address.PostCode, address.POBox, address.Kind.ToString() });
             Assert.Null(bert.Image);
-        }
-
-        [Fact]
-        public async Task EachContactsNameAndNicknameCursorsAreClosed()
-        {
-            var app = TestApp.Start<TestApp>();
-            AndroidDevice.Providers.Clear();
-            Table(ContactsContract.Contacts.ContentUri, Row(ContactsContract.Contacts.InterfaceConsts.Id, "1", ContactsContract.Contacts.InterfaceConsts.DisplayName, "Zoe Adler"));
-            AndroidDevice.OpenCursors.Clear();
-
-            Assert.Single(await app.GetContacts());
-            Assert.DoesNotContain(Data.ContentUri.ToString(), AndroidDevice.OpenCursors);
         }
 
         [Fact]

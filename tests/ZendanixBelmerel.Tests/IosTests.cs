@@ -85,21 +85,13 @@ namespace ZendanixBelmerel.Tests
         {
             var app = StartOnIos();
             var seen = new List<ScreenOrientationEnum>();
-            foreach (var orientation in new[] { UIInterfaceOrientation.Portrait, UIInterfaceOrientation.PortraitUpsideDown, UIInterfaceOrientation.LandscapeLeft, UIInterfaceOrientation.LandscapeRight })
+            foreach (var orientation in new[] { UIInterfaceOrientation.Portrait, UIInterfaceOrientation.PortraitUpsideDown, UIInterfaceOrientation.LandscapeLeft, UIInterfaceOrientation.LandscapeRight, UIInterfaceOrientation.Unknown })
             {
                 UIApplication.SharedApplication.StatusBarOrientation = orientation;
-                seen.Add(await app.GetCurrentScreenOrientation());
+                seen.Add(await app.GetCurrentScreenOrientation().WaitAsync(TimeSpan.FromSeconds(5)));
             }
 
-            Assert.Equal(new[] { ScreenOrientationEnum.PortraitUp, ScreenOrientationEnum.PortraitDown, ScreenOrientationEnum.LandscapeRight, ScreenOrientationEnum.LandscapeLeft }, seen);
-        }
-
-        [Fact]
-        public async Task AnUnknownStatusBarOrientationIsReportedAsUnknown()
-        {
-            var app = StartOnIos();
-            UIApplication.SharedApplication.StatusBarOrientation = UIInterfaceOrientation.Unknown;
-            Assert.Equal(ScreenOrientationEnum.Unknown, await app.GetCurrentScreenOrientation().WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(new[] { ScreenOrientationEnum.PortraitUp, ScreenOrientationEnum.PortraitDown, ScreenOrientationEnum.LandscapeRight, ScreenOrientationEnum.LandscapeLeft, ScreenOrientationEnum.Unknown }, seen);
         }
 
         [Fact]

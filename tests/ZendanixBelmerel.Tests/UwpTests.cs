@@ -94,12 +94,7 @@ namespace ZendanixBelmerel.Tests
             Assert.Equal(10.5, info.ScreenSize);
             Assert.Equal(UserInteractionModeEnum.Touch, info.UserInteractionMode);
             Assert.Equal(DeviceFormEnum.Tablet, app.CurrentDeviceForm);
-        }
 
-        [Fact]
-        public async Task ADisplayWithoutOrientationIsReportedAsUnknown()
-        {
-            var app = UwpApp.Start();
             DisplayInformation.CurrentView = new DisplayInformation { CurrentOrientation = DisplayOrientations.None };
             Assert.Equal(ScreenOrientationEnum.Unknown, await app.GetCurrentScreenOrientation().WaitAsync(TimeSpan.FromSeconds(5)));
         }
@@ -117,12 +112,8 @@ namespace ZendanixBelmerel.Tests
             power = await app.GetPowerInfoAsync();
             Assert.Null(power.BatteryLevel);
             Assert.Equal(PowerStatusEnum.Discharging | PowerStatusEnum.BatteryAvailable, power.Status);
-        }
 
-        [Fact]
-        public async Task ADeviceWithoutABatteryRunsOnMainPower()
-        {
-            var app = UwpApp.Start();
+            // A device without a battery runs on main power.
             Battery.AggregateBattery.Report = new BatteryReport { Status = BatteryStatus.NotPresent };
             Assert.Equal(PowerStatusEnum.MainPower, (await app.GetPowerInfoAsync()).Status);
         }

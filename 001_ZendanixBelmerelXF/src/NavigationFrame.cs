@@ -60,7 +60,7 @@ namespace Zendanix.Belmerel.XF
                 _childparams = null;
                 // This call is not awaited, so the push event returns before the new page finishes
                 // loading; a failed load is logged.
-                bubupage.NavigatedToAsync(args).ContinueWith(t => XamarinFormsApplicationBase.Current.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                LogFailure(bubupage.NavigatedToAsync(args));
             }
             _prevPage = e.Page;
         }
@@ -77,7 +77,7 @@ namespace Zendanix.Belmerel.XF
             }
             if (CurrentPage is INavigatable)
             {
-                (CurrentPage as INavigatable).NavigatedToAsync(new NavigationEventArgs(NavigationMode.Back, null)).ContinueWith(t => XamarinFormsApplicationBase.Current.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                LogFailure((CurrentPage as INavigatable).NavigatedToAsync(new NavigationEventArgs(NavigationMode.Back, null)));
             }
             _prevPage = CurrentPage;
         }
@@ -94,11 +94,19 @@ namespace Zendanix.Belmerel.XF
             }
             if (CurrentPage is INavigatable)
             {
-                (CurrentPage as INavigatable).NavigatedToAsync(new NavigationEventArgs(NavigationMode.Back, null)).ContinueWith(t => XamarinFormsApplicationBase.Current.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                LogFailure((CurrentPage as INavigatable).NavigatedToAsync(new NavigationEventArgs(NavigationMode.Back, null)));
             }
             _prevPage = CurrentPage;
         }
 
+
+        /// <summary>
+        /// Logs a page's failed NavigatedToAsync, which the push and pop handlers do not await.
+        /// </summary>
+        static void LogFailure(Task navigatedTo)
+        {
+            navigatedTo.ContinueWith(t => XamarinFormsApplicationBase.Current.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+        }
 
         #region INavigationService Implementation
 
